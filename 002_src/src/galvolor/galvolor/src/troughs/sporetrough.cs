@@ -108,6 +108,7 @@ namespace galvolor.src.troughs
             if (!cellarCheck)
             {
                 ReqCellar = "False";
+                MarkDirty(); // Update client info
                 return;
             }
             
