@@ -331,7 +331,7 @@ public class BlockEntityBehaviorRoamingBees(BlockEntity blockEntity) : BlockEnti
         int radius = Config.Instance.BeeRoamingRadius;
         if (radius <= 0)
         {
-            radius = entityAttributeSnapshot.GetInt(RADIUS_ATTRIBUTE, 10);
+            radius = entityAttributeSnapshot.GetInt(RADIUS_ATTRIBUTE, properties[RADIUS_ATTRIBUTE].AsInt(10));
             if (radius <= 0)
             {
                 return [];
