@@ -106,7 +106,7 @@ public static class BeeVisualParticleRenderer
     }
 
     // Creates and spawns one bee from the hidden particle center position and its movement values.
-    public static void Spawn(IClientWorldAccessor world, BlockPos hivePosition, InternalBeeParticle bee)
+    public static void Spawn(IClientWorldAccessor world, BlockPos hivePosition, IBeeParticle bee, bool? eyesAndAntennaeEnabled = null)
     {
         var relativePosition = bee.Position;
         var velocity = bee.Velocity;
@@ -130,7 +130,7 @@ public static class BeeVisualParticleRenderer
         SpawnWing(world, hivePosition, relativePosition, velocity, movementDirection, offset, bodyProps.MinSize, wingPhase, WingSide.Left);
         SpawnWing(world, hivePosition, relativePosition, velocity, movementDirection, offset, bodyProps.MinSize, wingPhase, WingSide.Right);
 
-        if (Config.Instance.EyesAndAntennaeEnabled)
+        if (eyesAndAntennaeEnabled ?? Config.Instance.EyesAndAntennaeEnabled)
         {
             SpawnEyes(world, hivePosition, relativePosition, velocity, movementDirection, offset, bodyProps.MinSize);
             SpawnAntennae(world, hivePosition, relativePosition, velocity, movementDirection, offset, bodyProps.MinSize);

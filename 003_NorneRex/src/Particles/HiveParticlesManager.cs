@@ -12,7 +12,7 @@ namespace NorneRex.Particles;
 
 // Manages bee visual particles for one beehive.
 // The server decides when a bee leaves and plans its path; clients receive the path and draw the bee.
-public class HiveParticlesManager
+public class HiveParticlesManager : IBeeSpawnPacketReceiver
 {
     private const float spawn_cooldown_seconds = 1.5f; // One new bee can appear at most once every 1.5 seconds.
 

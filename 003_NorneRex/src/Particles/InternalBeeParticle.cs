@@ -8,7 +8,7 @@ namespace NorneRex.Particles;
 public class InternalBeeParticle(
     Vector3 beehiveEntrancePosition,
     Vector3 frontDirection,
-    BeePlannedPathPoint[] path)
+    BeePlannedPathPoint[] path) : IBeeParticle
 {
     private readonly BeePlannedPathPoint[] path = path;
     private float totalDt = 0;

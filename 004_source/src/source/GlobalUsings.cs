@@ -8,3 +8,5 @@ global using BeeSpawnPacketDistributor = NorneRex.Particles.BeeSpawnPacketDistri
 global using BeeVisualParticleRenderer = NorneRex.Particles.BeeVisualParticleRenderer;
 global using StructVec3i = NorneRex.Utilities.StructVec3i;
 global using static NorneRex.Utilities.PlantRecognitionUtilities;
+global using IBeeParticle = NorneRex.Particles.IBeeParticle;
+global using IBeeSpawnPacketReceiver = NorneRex.Particles.IBeeSpawnPacketReceiver;

@@ -6,9 +6,12 @@ namespace NorneRex.Particles;
 
 class BeeSpawnPacketDistributor
 {
-    Dictionary<Vector3, HiveParticlesManager> Clients { get; } = new Dictionary<Vector3, HiveParticlesManager>();
+    Dictionary<Vector3, IBeeSpawnPacketReceiver> Clients { get; } = new Dictionary<Vector3, IBeeSpawnPacketReceiver>();
 
-    public void Register(BlockPos position, HiveParticlesManager manager)
+    // Whether packets are handed on: NorneRex's config by default; another mod's distributor passes its own
+    public Func<bool> ReceiveParticles { get; init; } = () => Config.Instance.ReceiveParticles;
+
+    public void Register(BlockPos position, IBeeSpawnPacketReceiver manager)
     {
         Clients.TryAdd(new Vector3(position.X, position.Y, position.Z), manager);
     }
@@ -20,7 +23,7 @@ class BeeSpawnPacketDistributor
 
     public void HandleBeeParticleSpawn(BeeSpawnPacket packet)
     {
-        if (!Config.Instance.ReceiveParticles)
+        if (!ReceiveParticles())
         {
             return;
         }

@@ -30,7 +30,7 @@ public class BlockBehaviorRoamingBees(Block block) : BlockBehavior(block)
     }
 }
 
-public class BlockEntityBehaviorRoamingBees(BlockEntity blockEntity) : BlockEntityBehavior(blockEntity)
+public class BlockEntityBehaviorRoamingBees(BlockEntity blockEntity) : BlockEntityBehavior(blockEntity), IBeeSpawnPacketReceiver
 {
     private const float spawn_cooldown_seconds = 1.5f;
     private static readonly System.Random random = new();
@@ -197,7 +197,7 @@ public class BlockEntityBehaviorRoamingBees(BlockEntity blockEntity) : BlockEnti
 
                 if (Config.Instance.ReceiveParticles && Api.World is IClientWorldAccessor clientWorld)
                 {
-                    BeeVisualParticleRenderer.Spawn(clientWorld, Blockentity.Pos, bee);
+                    BeeVisualParticleRenderer.Spawn(clientWorld, Blockentity.Pos, bee, Config.Instance.EyesAndAntennaeEnabled);
                 }
             }
 

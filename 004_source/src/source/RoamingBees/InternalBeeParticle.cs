@@ -7,7 +7,7 @@ using RoamingBees.Utilities;
 
 namespace RoamingBees.Particles
 {
-    public class InternalBeeParticle
+    public class InternalBeeParticle : IBeeParticle
     {
         enum TravelState
         {

@@ -141,7 +141,7 @@ public class RoamingBeesModSystem : ModSystem
 
     public override void StartClientSide(ICoreClientAPI clientApi)
     {
-        BeeSpawnPacketDistributor = new BeeSpawnPacketDistributor();
+        BeeSpawnPacketDistributor = new BeeSpawnPacketDistributor { ReceiveParticles = () => Config.Instance.ReceiveParticles };
         clientApi.Network.RegisterChannel("bee particle spawns")
             .RegisterMessageType<BeeSpawnPacket>()
             .SetMessageHandler<BeeSpawnPacket>(BeeSpawnPacketDistributor.HandleBeeParticleSpawn);
