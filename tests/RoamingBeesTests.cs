@@ -1,0 +1,118 @@
+using ConfigLib;
+using NorneRex.Particles;
+using RoamingBees;
+using RoamingBees.Behaviors;
+using Vintagestory.API.Config;
+using Vintagestory.API.MathTools;
+using Vintagestory.Host;
+using Xunit;
+using RoamingConfig = RoamingBees.Config;
+
+namespace Tests
+{
+    public class RoamingBeesTests : IDisposable
+    {
+        private readonly GameHost game = TestGame.Start("003_NorneRex", "004_source", "stubs/ConfigLib");
+        private readonly BlockPos skep = new BlockPos(0, 5, 0);
+
+        public void Dispose() => game.Dispose();
+
+        /// <summary>A populated skep with a cornflower and a crop within its radius (8) and a cornflower beyond it.</summary>
+        private void SkepAmongPlants()
+        {
+            game.SetBlock("game:skep-reed-populated-north", skep);
+            game.SetBlock("game:flower-cornflower", skep.AddCopy(3, 0, 1));
+            game.SetBlock("game:crop-flax-1", skep.AddCopy(-2, 0, 2));
+            game.SetBlock("game:flower-cornflower", skep.AddCopy(9, 0, 0));
+        }
+
+        private List<BeeSpawnPacket> BeePackets() =>
+            game.Client.Network.GetChannel("bee particle spawns").Received.OfType<BeeSpawnPacket>().ToList();
+
+        private BlockEntityBehaviorRoamingBees Bees(HostWorld world) =>
+            world.GetBlockEntity(skep).GetBehavior<BlockEntityBehaviorRoamingBees>();
+
+        [Fact]
+        public void PopulatedSkepSendsRoamingBeesToRegisteredPlantsAndTheClientDrawsThem()
+        {
+            SkepAmongPlants();
+            game.JoinPlayer();
+            game.Run(20);
+
+            var registry = game.Server.ModLoader.GetModSystem<PlantPositionRegistryModSystem>();
+            var (flowers, crops, scanProgress, _) = registry.GetPlantCountsNearPosition(skep, 8);
+            Assert.Equal((1, 1, 1f), (flowers, crops, scanProgress));
+
+            var packets = BeePackets();
+            Assert.NotEmpty(packets);
+            Assert.All(packets, p => Assert.Equal(skep, p.HivePosition));
+            Assert.Equal(RoamingConfig.Instance.RoamingBeesPerVanillaSkep, Bees(game.Server.World).TargetParticleCount);
+            Assert.True(Bees(game.Client.World).ActiveBeesCount > 0);
+            Assert.NotEmpty(game.Client.World.Particles);
+        }
+
+        [Fact]
+        public void NoBeesFlyWhenVanillaSkepsAreOffOrItRains()
+        {
+            SkepAmongPlants();
+            game.JoinPlayer();
+            RoamingConfig.Instance.EnableOnVanillaSkeps = false;
+            game.Run(10);
+            Assert.Empty(BeePackets());
+
+            RoamingConfig.Instance.EnableOnVanillaSkeps = true;
+            game.Climate.Rainfall = RoamingConfig.Instance.RainfallSpawnStopThreshold + 0.1f;
+            game.Run(10);
+            Assert.Empty(BeePackets());
+        }
+
+        [Fact]
+        public void RoamingBeesFollowTheirOwnReceiveParticlesNotNorneRexs()
+        {
+            SkepAmongPlants();
+            game.JoinPlayer();
+            NorneRex.Config.Instance.ReceiveParticles = false;
+            game.Run(10);
+            Assert.True(Bees(game.Client.World).ActiveBeesCount > 0);
+
+            RoamingConfig.Instance.ReceiveParticles = false;
+            int drawn = game.Client.World.Particles.Count, received = BeePackets().Count;
+            game.Run(10);
+            Assert.True(BeePackets().Count > received);
+            Assert.Equal(drawn, game.Client.World.Particles.Count);
+        }
+
+        [Fact]
+        public void SkepShowsItsBeesOnlyInEntityDebugMode()
+        {
+            SkepAmongPlants();
+            game.JoinPlayer();
+            game.Run(5);
+            Assert.DoesNotContain("Roaming bees", game.BlockInfo(skep));
+
+            game.Client.World.EntityDebugMode = true;
+            string info = game.BlockInfo(skep);
+            Assert.Contains($"Roaming bees: {Bees(game.Client.World).ActiveBeesCount}\n", info);
+            Assert.Contains($"Target roaming bees: {RoamingConfig.Instance.RoamingBeesPerVanillaSkep}\n", info);
+        }
+
+        [Fact]
+        public void ConfigIsCreatedSentToTheJoiningPlayerAndChangedThroughConfigLib()
+        {
+            string file = Path.Combine(GamePaths.ModConfig, "RoamingBees.json");
+            Assert.True(File.Exists(file));
+
+            RoamingConfig.Instance.ReceiveParticles = false; // the player's own choice
+            var local = RoamingConfig.Instance;
+            game.JoinPlayer();
+            Assert.NotSame(local, RoamingConfig.Instance);
+            Assert.False(RoamingConfig.Instance.ReceiveParticles);
+
+            File.WriteAllText(file, File.ReadAllText(file).Replace("\"MaxGlobalRoamingBees\": 200", "\"MaxGlobalRoamingBees\": 50"));
+            game.Server.ModLoader.GetModSystem<ConfigLibModSystem>().ChangeSetting("roamingbees", "BeeRoamingRadius", 4);
+            Assert.Equal((4, 50), (RoamingConfig.Instance.BeeRoamingRadius, RoamingConfig.Instance.MaxGlobalRoamingBees));
+            var sent = game.Client.Network.GetChannel(RoamingBeesModSystem.CONFIG_CHANNEL_NAME).Received.OfType<RoamingConfig>().Last();
+            Assert.Equal(4, sent.BeeRoamingRadius);
+        }
+    }
+}
