@@ -6,14 +6,14 @@ namespace NorneRex.Utilities
 {
     public static class PlantRecognitionUtilities
     {
-        public static bool IsCrop(Block block)
+        public static bool IsCrop(this Block block)
         {
             if (block is BlockCrop) return true;
                 
             else return false;
         }
 
-        public static bool IsFlower(Block block, IBlockAccessor accessor, BlockPos pos)
+        public static bool IsFlower(this Block block, IBlockAccessor accessor, BlockPos pos)
         {
             if (block is BlockFern || block is BlockWaterLily || block is BlockWaterPlant || block is BlockReeds) return false;
 
