@@ -166,6 +166,7 @@ namespace Vintagestory.Host
             var block = Instantiate<Block>(world, classes.Blocks, Resolve(type, "class", code)?.ToString());
             Fill(block, type, code, variant);
             block.EntityClass = Resolve(type, "entityClass", code)?.ToString();
+            if (Resolve(type, "shape", code)?["base"] is JToken shapeBase) block.Shape = new CompositeShape { Base = AssetLocation.Create(shapeBase.ToString(), code.Domain) };
             if (Resolve(type, "sideSolid", code) is JObject sideSolid && sideSolid["all"] != null)
             {
                 block.SideSolid = Enumerable.Repeat(sideSolid["all"].Value<bool>(), 6).ToArray();

@@ -198,10 +198,10 @@ namespace Vintagestory.Host
         }
 
         /// <summary>A right click on a face of the block at pos: the block's interaction first, then the held item's, then placing a held block on that face.</summary>
-        public bool Interact(BlockPos pos, BlockFacing face, bool shift = false, bool ctrl = false)
+        public bool Interact(BlockPos pos, BlockFacing face, bool shift = false, bool ctrl = false, Vec3d hitPosition = null)
         {
             var world = Server.World;
-            var blockSel = new BlockSelection(pos.Copy(), face);
+            var blockSel = new BlockSelection(pos.Copy(), face) { HitPosition = hitPosition ?? new Vec3d(0.5, 0.5, 0.5) };
             ServerPlayer.CurrentBlockSelection = ClientPlayer.CurrentBlockSelection = blockSel;
             ServerPlayer.Entity.Controls.ShiftKey = shift;
             ServerPlayer.Entity.Controls.CtrlKey = ctrl;

@@ -99,6 +99,7 @@ namespace Vintagestory.API.Common
         public virtual bool DoPlaceBlock(IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel, ItemStack byItemStack)
         {
             world.BlockAccessor.SetBlock(BlockId, blockSel.Position, byItemStack);
+            OnBlockPlaced(world, blockSel.Position, byItemStack);
             return true;
         }
 

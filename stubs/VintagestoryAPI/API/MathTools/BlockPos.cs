@@ -25,7 +25,7 @@ namespace Vintagestory.API.MathTools
         public BlockPos DownCopy(int length = 1) => AddCopy(0, -length, 0);
         public Vec3d ToVec3d() => new Vec3d(X, Y, Z);
         public Vec3d ToVec3d(Vec3d into) => into.Set(X, Y, Z);
-        public double DistanceTo(BlockPos pos) => Math.Sqrt(DistanceSqTo(pos.X, pos.Y, pos.Z));
+        public float DistanceTo(BlockPos pos) => (float)Math.Sqrt(DistanceSqTo(pos.X, pos.Y, pos.Z));
         public double DistanceSqTo(double x, double y, double z) => (X - x) * (X - x) + (Y - y) * (Y - y) + (Z - z) * (Z - z);
         public int ManhattenDistance(BlockPos pos) => Math.Abs(X - pos.X) + Math.Abs(Y - pos.Y) + Math.Abs(Z - pos.Z);
 
