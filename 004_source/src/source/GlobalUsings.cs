@@ -6,7 +6,7 @@ global using BeePlannedPathPointContract = NorneRex.Particles.BeePlannedPathPoin
 global using BeeSpawnPacket = NorneRex.Particles.BeeSpawnPacket;
 global using BeeSpawnPacketDistributor = NorneRex.Particles.BeeSpawnPacketDistributor;
 global using BeeVisualParticleRenderer = NorneRex.Particles.BeeVisualParticleRenderer;
-global using StructVec3i = NorneRex.Utilities.StructVec3i;
+global using StructVec3i = NorneRex.Registry.StructVec3i;
 global using static NorneRex.Utilities.PlantRecognitionUtilities;
 global using IBeeParticle = NorneRex.Particles.IBeeParticle;
 global using IBeeSpawnPacketReceiver = NorneRex.Particles.IBeeSpawnPacketReceiver;

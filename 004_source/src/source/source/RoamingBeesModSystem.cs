@@ -113,6 +113,7 @@ public class RoamingBeesModSystem : ModSystem
     public override void Start(ICoreAPI api)
     {
         this.api = api;
+        serverApi = api as ICoreServerAPI; // InitializeConfig subscribes to PlayerJoin on the server
         api.RegisterBlockBehaviorClass("BlockBehaviorRoamingBees", typeof(BlockBehaviorRoamingBees));
         api.RegisterBlockEntityBehaviorClass("BlockEntityBehaviorRoamingBees", typeof(BlockEntityBehaviorRoamingBees));
 

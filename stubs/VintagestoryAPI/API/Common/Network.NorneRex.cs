@@ -116,7 +116,7 @@ namespace Vintagestory.Host
 
         public IServerNetworkChannel SetMessageHandler<T>(NetworkClientMessageHandler<T> handler)
         {
-            handlers[typeof(T)] = (player, packet) => handler(player, (T)packet);
+            handlers[typeof(T)] = handlers.GetValueOrDefault(typeof(T)) + ((player, packet) => handler(player, (T)packet));
             return this;
         }
 
@@ -139,7 +139,7 @@ namespace Vintagestory.Host
 
         public IClientNetworkChannel SetMessageHandler<T>(NetworkServerMessageHandler<T> handler)
         {
-            handlers[typeof(T)] = (_, packet) => handler((T)packet);
+            handlers[typeof(T)] = handlers.GetValueOrDefault(typeof(T)) + ((_, packet) => handler((T)packet));
             return this;
         }
 
