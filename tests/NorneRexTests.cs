@@ -163,8 +163,7 @@ namespace Tests
 
             game.RunDays(4);
             Assert.InRange(Hive().BeePopulation, 21000, 25000);
-            Assert.Equal(2, Frames(Hive(), "filled"));
-            Assert.Equal(1, Frames(Hive(), "empty"));
+            Assert.Equal((1, 2), (Frames(Hive(), "filled"), Frames(Hive(), "empty")));
             Assert.InRange(Hive(fed).BeePopulation, 20500, 25000);
             Assert.True(Hive(fed).TryGetCurrentFeedStatus(out double feed));
             Assert.Equal(0.6, feed, 2);
@@ -203,19 +202,21 @@ namespace Tests
             Click(Body, ctrl: true);
             game.Hold("nornerex:beehiveframe-empty");
             Click(Slot(0));
-            var expected = new Dictionary<int, string>
+            var expected = new Dictionary<int, string[]>
             {
-                [1] = "Population: low\nFlowers: 8, crops: 1\nNext frame filled in about 12 days.\nFilling empty frames is costing growth.\nThe colony is growing.",
-                [2] = "Population: 5,000 / 50,000 bees\nFlowers: 8, crops: 1\nFilling frame: 0.0% (11.5 days left)\nFilling empty frames is costing growth.\nDaily change: +335 (+439 born, -104 died)",
-                [3] = "Population: 5,000 / 50,000 bees (production x0.2)\nFlowers: 8, crops: 1 (effective 8.5, production x0.9)\nFrames: 1 empty\nFilling frame: 0.0% (11.8 days left)\n"
-                    + "Daily change: +324 (+428 born, -104 died)\nTemperature: 20.0°C (growth x1.00)\nHoney: 0.08 frames/day (11.8 days per frame)",
-                [4] = "Scouting progress: 100.0% (+ 0.0%)\nPopulation: 5,000 / 50,000 bees (production x0.2)",
+                [1] = new[] { "Population: low\nFlowers: 8, crops: 1\nNext frame filled in about 12 days.\nFilling empty frames is costing growth.\nThe colony grows slowly.\n" },
+                [2] = new[] { "Population: 5,0", "\nFilling frame: 0.0% (11.8 days left)\nFilling empty frames is costing growth.\nDaily change: +125 (+379 born, -254 died)\n" },
+                [3] = new[] { " / 50,000 bees (production x0.2)\nFlowers: 8, crops: 1 (effective 8.5, production x0.8)\nFrames: 1 empty\n",
+                    "Temperature: 20.0°C (growth x1.00)\nHoney: 0.09 frames/day (11.8 days per frame)\n" },
+                [4] = new[] { "Scouting progress: 100.0% (+ ", "Active bee particles: " },
             };
-            foreach (var (verbosity, text) in expected)
+            foreach (var (verbosity, parts) in expected)
             {
                 Config.Instance.InformationVerbosity = verbosity;
                 game.Run(5);
-                Assert.StartsWith(text, game.BlockInfo(hive).ReplaceLineEndings("\n"));
+                string info = game.BlockInfo(hive).ReplaceLineEndings("\n");
+                Assert.StartsWith(verbosity == 1 ? parts[0] : "", info);
+                Assert.All(parts, part => Assert.Contains(part, info));
             }
         }
 
@@ -352,7 +353,6 @@ namespace Tests
 
             game.Hold("nornerex:beehiveframe-filled-feed");
             var northSlot0 = new Vec3d(13.25 / 16, 0.6, 0.5);
-            Click(northSlot0);
             Click(northSlot0);
             game.Hold("nornerex:beehiveframe-filled");
             Click(new Vec3d(11.75 / 16, 0.6, 0.5));

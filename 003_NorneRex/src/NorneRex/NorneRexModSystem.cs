@@ -47,7 +47,7 @@ public class NorneRexModSystem : ModSystem
             .RegisterMessageType<Config>();
 
         _harmony = new Harmony("com.calmeria.beehives");
-        _harmony.PatchAll();
+        if (!Harmony.HasAnyPatches(_harmony.Id)) _harmony.PatchAll();
     }
 
     /// <summary>
