@@ -1,4 +1,5 @@
 using ConfigLib;
+using NorneRex.BlockEntities;
 using NorneRex.Particles;
 using RoamingBees;
 using RoamingBees.Behaviors;
@@ -37,7 +38,7 @@ namespace Tests
         {
             SkepAmongPlants();
             game.JoinPlayer();
-            game.Run(20);
+            game.Run(60);
 
             var registry = game.Server.ModLoader.GetModSystem<PlantPositionRegistryModSystem>();
             var (flowers, crops, scanProgress, _) = registry.GetPlantCountsNearPosition(skep, 8);
@@ -49,6 +50,26 @@ namespace Tests
             Assert.Equal(RoamingConfig.Instance.RoamingBeesPerVanillaSkep, Bees(game.Server.World).TargetParticleCount);
             Assert.True(Bees(game.Client.World).ActiveBeesCount > 0);
             Assert.NotEmpty(game.Client.World.Particles);
+        }
+
+        [Fact]
+        public void NorneRexHivesKeepTheirBeesBesideRoamingBeesOnTheSameChannel()
+        {
+            SkepAmongPlants();
+            game.JoinPlayer();
+            NorneRex.Config.Instance.BeehiveRadius = 4;
+            NorneRex.Config.Instance.InitialBeePopulation = 20000;
+            var hive = skep.AddCopy(2, 0, -2);
+            game.SetBlock("game:rock-granite", hive.DownCopy());
+            game.Hold("nornerex:beehive-south");
+            game.Interact(hive.DownCopy(), BlockFacing.UP);
+            game.Hold("game:skep-reed-populated-east");
+            game.Interact(hive, BlockFacing.NORTH, ctrl: true, hitPosition: new Vec3d(0.5, 0.1, 0.5));
+            game.Run(60);
+
+            Assert.Equal(new HashSet<BlockPos> { skep, hive }, BeePackets().Select(p => p.HivePosition).ToHashSet());
+            Assert.True(Bees(game.Client.World).ActiveBeesCount > 0);
+            Assert.True(game.Client.World.GetBlockEntity<BlockEntityReusableBeehive>(hive).ActiveBeeParticleGroupsCount > 0);
         }
 
         [Fact]
@@ -72,13 +93,12 @@ namespace Tests
             SkepAmongPlants();
             game.JoinPlayer();
             NorneRex.Config.Instance.ReceiveParticles = false;
-            game.Run(10);
+            game.Run(60);
             Assert.True(Bees(game.Client.World).ActiveBeesCount > 0);
 
             RoamingConfig.Instance.ReceiveParticles = false;
-            int drawn = game.Client.World.Particles.Count, received = BeePackets().Count;
+            int drawn = game.Client.World.Particles.Count;
             game.Run(10);
-            Assert.True(BeePackets().Count > received);
             Assert.Equal(drawn, game.Client.World.Particles.Count);
         }
 

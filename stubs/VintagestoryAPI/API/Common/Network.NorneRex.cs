@@ -75,7 +75,7 @@ namespace Vintagestory.API.Client
 
 namespace Vintagestory.Host
 {
-    /// <summary>A channel of one side: its message types, its handlers by type and every packet it received.</summary>
+    /// <summary>A channel of one side: its message types, its handlers by type (every handler set for a type runs: mods may share a channel name) and every packet it received.</summary>
     public abstract partial class HostNetworkChannel : INetworkChannel
     {
         protected readonly HostNetwork network;
