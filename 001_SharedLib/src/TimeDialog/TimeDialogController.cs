@@ -60,7 +60,7 @@ namespace hudclock.src.TimeDialog
 
         private bool isRiftDisplayEnabled()
         {
-            if (settingsController.ModSettings.RiftDisplayState != DialogDisplayStates.RiftDisplayState.DISABLED)
+            if (settingsController.ModSettings.RiftDisplayState != DialogDisplayStates.RiftDisplayState.ALWAYS)
             {
                 if(riftController.IsTemporalRiftModEnabled)
                 {
