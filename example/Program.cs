@@ -3,12 +3,15 @@
 using Vintagestory.Host;
 
 string dataPath = Path.Combine(Path.GetTempPath(), "vsmods-example");
-using var host = GameHost.Start(dataPath, GameHost.ModFolder("002_src"));
+using var host = GameHost.Start(dataPath, GameHost.ModFolder("001_SharedLib"), GameHost.ModFolder("002_src"));
 host.JoinPlayer();
 host.Run(5);
 
 Console.WriteLine("== Mods loaded ==");
 foreach (var mod in host.Mods) Console.WriteLine($"{mod.Info.ModID}: {mod.Systems?.Count ?? 0} mod system(s)");
 Console.WriteLine($"Server world: {host.Server.World.BlockList.Count} block types, {host.Server.World.ItemList.Count} item types");
+Console.WriteLine("== Clock HUD ==");
+foreach (var line in host.DialogTexts("TimeDialog")) Console.WriteLine(line);
+foreach (var line in host.OpenDialog("TimeDialog")?.SingleComposer.Drawn ?? []) Console.WriteLine("drawn: " + line);
 Console.WriteLine("== Log ==");
 foreach (var line in host.Log) Console.WriteLine(line);

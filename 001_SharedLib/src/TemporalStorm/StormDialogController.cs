@@ -3,6 +3,7 @@ using hudclock.src.ModSettings;
 using hudclock.src.TimeDialog;
 using hudclock.src.ui;
 using hudlock.src;
+using SharedLibrary;
 using System;
 using System.Dynamic;
 using System.Reflection;

@@ -27,9 +27,9 @@ namespace Vintagestory.API.Config
         private static string Lookup(string key)
         {
             int colon = key.IndexOf(':');
-            if (colon > 0)
+            if (colon > 0 && byDomain.TryGetValue(key.Substring(0, colon), out var inDomain))
             {
-                return byDomain.TryGetValue(key.Substring(0, colon), out var inDomain) && inDomain.TryGetValue(key.Substring(colon + 1), out var found) ? found : null;
+                return inDomain.TryGetValue(key.Substring(colon + 1), out var found) ? found : null;
             }
             if (byDomain.TryGetValue("game", out var game) && game.TryGetValue(key, out var gameValue)) return gameValue;
             foreach (var entries in byDomain.Values)
