@@ -106,9 +106,9 @@ namespace Vintagestory.Host
 
         public void WalkBlocks(BlockPos minPos, BlockPos maxPos, Action<Block, int, int, int> onBlock, bool centerOrder = false)
         {
-            for (int x = minPos.X; x <= maxPos.X; x++)
-                for (int y = minPos.Y; y <= maxPos.Y; y++)
-                    for (int z = minPos.Z; z <= maxPos.Z; z++)
+            for (int x = Math.Min(minPos.X, maxPos.X); x <= Math.Max(minPos.X, maxPos.X); x++)
+                for (int y = Math.Min(minPos.Y, maxPos.Y); y <= Math.Max(minPos.Y, maxPos.Y); y++)
+                    for (int z = Math.Min(minPos.Z, maxPos.Z); z <= Math.Max(minPos.Z, maxPos.Z); z++)
                         onBlock(GetBlock(x, y, z), x, y, z);
         }
 
