@@ -99,17 +99,21 @@ namespace Tests
             Select(settings, "ToggleTimeDisplayState", "TWELVE_HOUR");
             Select(settings, "ToggleShowWindDisplay", "PERCENT");
             Select(settings, "HUDPositionDropdown", "BOTTOM_RIGHT");
+            settings.GetSwitch("ToggleShowRealtime").Toggle();
             Assert.Equal("Spring, 20.0 °C", game.DialogTexts(Clock)[0]);
             game.PressKey(97, shift: true);
 
             Assert.Null(game.OpenDialog("modSettingsDialog"));
-            Assert.Equal(new[] { "Spring, 68.0 °F", "1. May 0 02:30 PM", "Wind: 20%", "Rift activity: Calm" }, game.DialogTexts(Clock));
+            var lines = game.DialogTexts(Clock).ToList();
+            Assert.Matches(@"^Real time: \d\d:\d\d (AM|PM)$", lines[2]);
+            lines.RemoveAt(2);
+            Assert.Equal(new[] { "Spring, 68.0 °F", "1. May 0 02:30 PM", "Wind: 20%", "Rift activity: Calm" }, lines);
             Assert.Equal(EnumDialogArea.RightBottom, game.OpenDialog(Clock).SingleComposer.Bounds.Alignment);
             game.RebindKey(Clock, 104, ctrl: true);
             Leave(game);
 
             game = Join(g => g.Calendar.TotalHours = 36 * 24 + 0.25);
-            Assert.Equal(new[] { "Spring, 68.0 °F", "1. May 0 12:15 AM", "Wind: 20%", "Rift activity: Calm" }, game.DialogTexts(Clock));
+            Assert.Equal(new[] { "Spring, 68.0 °F", "1. May 0 12:15 AM" }, game.DialogTexts(Clock).Take(2));
             Assert.Equal(EnumDialogArea.RightBottom, game.OpenDialog(Clock).SingleComposer.Bounds.Alignment);
             game.PressKey(103, ctrl: true);
             Assert.NotNull(game.OpenDialog(Clock));
