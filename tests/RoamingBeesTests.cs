@@ -47,6 +47,8 @@ namespace Tests
             var packets = BeePackets();
             Assert.NotEmpty(packets);
             Assert.All(packets, p => Assert.Equal(skep, p.HivePosition));
+            var home = packets[0].Path.Last().Position; // the north skep's entrance from the patch's entrancePositions
+            Assert.Equal((0.5f, 0.1f, 0.9f), (home.X, home.Y, home.Z));
             Assert.Equal(RoamingConfig.Instance.RoamingBeesPerVanillaSkep, Bees(game.Server.World).TargetParticleCount);
             Assert.True(Bees(game.Client.World).ActiveBeesCount > 0);
             Assert.NotEmpty(game.Client.World.Particles);
@@ -73,7 +75,7 @@ namespace Tests
         }
 
         [Fact]
-        public void NoBeesFlyWhenVanillaSkepsAreOffOrItRains()
+        public void NoBeesFlyWhenVanillaSkepsAreOffOrItRainsOrNoPlantIsInTheRadius()
         {
             SkepAmongPlants();
             game.JoinPlayer();
@@ -84,6 +86,11 @@ namespace Tests
             RoamingConfig.Instance.EnableOnVanillaSkeps = true;
             game.Climate.Rainfall = RoamingConfig.Instance.RainfallSpawnStopThreshold + 0.1f;
             game.Run(10);
+            Assert.Empty(BeePackets());
+
+            game.Climate.Rainfall = 0;
+            RoamingConfig.Instance.BeeRoamingRadius = 2; // over the block's own radius, and short of every plant
+            game.Run(20);
             Assert.Empty(BeePackets());
         }
 
