@@ -3,7 +3,7 @@
 using Vintagestory.Host;
 
 string dataPath = Path.Combine(Path.GetTempPath(), "vsmods-example");
-using var host = GameHost.Start(dataPath, GameHost.ModFolder("002_src"));
+using var host = GameHost.Start(dataPath, GameHost.ModFolder("002_src"), GameHost.ModFolder("003_NorneRex"), GameHost.ModFolder("stubs/ConfigLib"));
 host.JoinPlayer();
 host.Run(5);
 

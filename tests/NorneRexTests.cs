@@ -310,6 +310,25 @@ namespace Tests
         }
 
         [Fact]
+        public void BeePathsGoAroundAWallToTheFlower()
+        {
+            Start();
+            game.SetBlock("game:flower-cornflower", new BlockPos(0, 1, -4));
+            var entrance = new System.Numerics.Vector3(0.5f, 0.2f, 0.1f);
+            var flower = new[] { new System.Numerics.Vector3(0.5f, 0.5f, -3.5f) };
+            var open = BeePathGeneration.GeneratePath(game.Server.World, hive, entrance, -System.Numerics.Vector3.UnitZ, flower);
+            Assert.False(open[0].IsIntermediate);
+            Assert.Equal(entrance, open.Last().Position);
+
+            for (int x = -1; x <= 1; x++)
+                for (int y = 1; y <= 3; y++) game.SetBlock("game:rock-granite", new BlockPos(x, y, -2));
+            var around = BeePathGeneration.GeneratePath(game.Server.World, hive, entrance, -System.Numerics.Vector3.UnitZ, flower);
+            Assert.True(around[0].IsIntermediate);
+            var waypoint = around[0].Position;
+            Assert.Equal("game:air", game.BlockAt(hive.AddCopy(waypoint.X, waypoint.Y, waypoint.Z)).Code.ToString());
+        }
+
+        [Fact]
         public void ConfigIsWrittenSentToThePlayerAndChangedThroughConfigLib()
         {
             Start(null);

@@ -7,8 +7,11 @@ using Vintagestory.API.MathTools;
 
 namespace Vintagestory.GameContent
 {
+    /// <summary>Plants and crops are walked (and flown) through: no collision boxes.</summary>
     public partial class BlockPlant : Block
     {
+        public BlockPlant() { CollisionBoxes = Array.Empty<Cuboidf>(); }
+
         /// <summary>How far (in 1/32 blocks) the plant is drawn off the block centre at random; 0 draws it centred.</summary>
         public int RandomDrawOffset;
         /// <summary>Drawn height in 1/32 blocks.</summary>
@@ -20,7 +23,10 @@ namespace Vintagestory.GameContent
     public partial class BlockReeds : BlockPlant { }
     public partial class BlockWaterPlant : BlockPlant { }
     public partial class BlockWaterLily : BlockPlant { }
-    public partial class BlockCrop : Block { }
+    public partial class BlockCrop : Block
+    {
+        public BlockCrop() { CollisionBoxes = Array.Empty<Cuboidf>(); }
+    }
     public partial class BlockSoil : Block { }
     public partial class BlockFruitTreePart : Block { }
     public partial class BlockSkep : Block { }
