@@ -32,8 +32,7 @@ public class ConfigLibModSystem : ModSystem
     public IConfig GetConfig(string domain)
     {
         var file = FindConfigFile(domain);
-        if (file == null) return null;
-        return new Config(domain, Path.GetFileName(file), JObject.Parse(File.ReadAllText(file)));
+        return file == null ? null : new FileConfig(JObject.Parse(File.ReadAllText(file)));
     }
 
     public void ChangeSetting(string domain, string name, object value)
@@ -43,7 +42,7 @@ public class ConfigLibModSystem : ModSystem
         values[name] = JToken.FromObject(value);
         File.WriteAllText(file, values.ToString(Formatting.Indented));
 
-        var config = GetConfig(domain);
+        var config = new FileConfig(values);
         var setting = config.Settings.First(s => s.InGui == name);
         foreach (var handler in settingChangedHandlers.ToList())
         {

@@ -14,8 +14,6 @@ public interface ISetting
 
 public interface IConfig
 {
-    string Domain { get; }
-    IEnumerable<ISetting> Settings { get; }
     void AssignSettingsValues(object target);
 }
 
@@ -39,17 +37,13 @@ public class Setting : ISetting
     }
 }
 
-public class Config : IConfig
+public class FileConfig : IConfig
 {
-    public Config(string domain, string file, JObject values)
+    public FileConfig(JObject values)
     {
-        Domain = domain;
-        File = file;
         Settings = values.Properties().Select(p => (ISetting)new Setting(p.Name, p.Value)).ToList();
     }
 
-    public string Domain { get; }
-    public string File { get; }
     public IEnumerable<ISetting> Settings { get; }
 
     public void AssignSettingsValues(object target)
