@@ -182,6 +182,11 @@ namespace Tests
             Assert.Contains("Temperature: 7.0°C (growth x0.70)", game.BlockInfo(hive));
             Assert.Contains("Greenhouse: +5°C", game.BlockInfo(hive));
             Assert.Contains("Temperature: 2.0°C (growth x0.20)", game.BlockInfo(fed));
+            game.Climate.Temperature = -2;
+            Config.Instance.InformationVerbosity = 1;
+            game.Run(6);
+            Assert.Contains("Cold: the colony grows slower.", game.BlockInfo(hive));
+            Assert.Contains("Too cold: the bees are overwintering.", game.BlockInfo(fed));
         }
 
         [Fact]
