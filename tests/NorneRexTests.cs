@@ -182,6 +182,11 @@ namespace Tests
             Assert.Contains("Temperature: 7.0°C (growth x0.70)", game.BlockInfo(hive));
             Assert.Contains("Greenhouse: +5°C", game.BlockInfo(hive));
             Assert.Contains("Temperature: 2.0°C (growth x0.20)", game.BlockInfo(fed));
+            game.Climate.Temperature = -2;
+            Config.Instance.InformationVerbosity = 1;
+            game.Run(6);
+            Assert.Contains("Cold: the colony grows slower.", game.BlockInfo(hive));
+            Assert.Contains("Too cold: the bees are overwintering.", game.BlockInfo(fed));
         }
 
         [Fact]
@@ -307,6 +312,25 @@ namespace Tests
             int particles = game.Client.World.Particles.Count;
             game.Run(5);
             Assert.Equal(particles, game.Client.World.Particles.Count);
+        }
+
+        [Fact]
+        public void BeePathsGoAroundAWallToTheFlower()
+        {
+            Start();
+            game.SetBlock("game:flower-cornflower", new BlockPos(0, 1, -4));
+            var entrance = new System.Numerics.Vector3(0.5f, 0.2f, 0.1f);
+            var flower = new[] { new System.Numerics.Vector3(0.5f, 0.5f, -3.5f) };
+            var open = BeePathGeneration.GeneratePath(game.Server.World, hive, entrance, -System.Numerics.Vector3.UnitZ, flower);
+            Assert.False(open[0].IsIntermediate);
+            Assert.Equal(entrance, open.Last().Position);
+
+            for (int x = -1; x <= 1; x++)
+                for (int y = 1; y <= 3; y++) game.SetBlock("game:rock-granite", new BlockPos(x, y, -2));
+            var around = BeePathGeneration.GeneratePath(game.Server.World, hive, entrance, -System.Numerics.Vector3.UnitZ, flower);
+            Assert.True(around[0].IsIntermediate);
+            var waypoint = around[0].Position;
+            Assert.Equal("game:air", game.BlockAt(hive.AddCopy(waypoint.X, waypoint.Y, waypoint.Z)).Code.ToString());
         }
 
         [Fact]
