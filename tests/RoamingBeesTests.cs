@@ -95,13 +95,18 @@ namespace Tests
         }
 
         [Fact]
-        public void RoamingBeesFollowTheirOwnReceiveParticlesNotNorneRexs()
+        public void RoamingBeesFollowTheirOwnParticleSettingsNotNorneRexs()
         {
             SkepAmongPlants();
             game.JoinPlayer();
             NorneRex.Config.Instance.ReceiveParticles = false;
             game.Run(60);
             Assert.True(Bees(game.Client.World).ActiveBeesCount > 0);
+            Assert.DoesNotContain(game.Client.World.Particles, p => p.MinSize == BeeVisualParticleRenderer.EyeSize);
+
+            RoamingConfig.Instance.EyesAndAntennaeEnabled = true;
+            game.Run(1);
+            Assert.Contains(game.Client.World.Particles, p => p.MinSize == BeeVisualParticleRenderer.EyeSize);
 
             RoamingConfig.Instance.ReceiveParticles = false;
             int drawn = game.Client.World.Particles.Count;
