@@ -37,6 +37,10 @@ namespace Tests
         public void PopulatedSkepSendsRoamingBeesToRegisteredPlantsAndTheClientDrawsThem()
         {
             SkepAmongPlants();
+            var buried = skep.AddCopy(1, -3, 1); // under a soil floor, which the scan skips
+            game.SetBlock("game:soil-medium-none", buried.UpCopy(2));
+            game.SetBlock("game:soil-medium-none", buried.UpCopy());
+            game.SetBlock("game:flower-cornflower", buried);
             game.JoinPlayer();
             game.Run(60);
 
