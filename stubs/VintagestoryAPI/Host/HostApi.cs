@@ -110,8 +110,6 @@ namespace Vintagestory.Host
 
         public event PlayerDelegate PlayerJoin;
 
-        public int ListenerCount => listeners.Count;
-
         public long RegisterGameTickListener(Action<float> onGameTick, int millisecondInterval, int initialDelayOffsetMs = 0) =>
             Add(new Listener { Handler = onGameTick, Interval = millisecondInterval, Due = host.ElapsedMilliseconds + millisecondInterval + initialDelayOffsetMs, Last = host.ElapsedMilliseconds });
 

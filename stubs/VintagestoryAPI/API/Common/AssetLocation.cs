@@ -24,10 +24,7 @@ namespace Vintagestory.API.Common
         public static AssetLocation Create(string domainAndPath, string defaultDomain = GameDomain) =>
             domainAndPath.Contains(':') ? new AssetLocation(domainAndPath) : new AssetLocation(defaultDomain, domainAndPath);
 
-        public string FirstCodePart() => Path.Split('-')[0];
         public AssetLocation Clone() => new AssetLocation(Domain, Path);
-        public AssetLocation WithPathPrefixOnce(string prefix) => Path.StartsWith(prefix) ? Clone() : new AssetLocation(Domain, prefix + Path);
-        public AssetLocation WithPathAppendixOnce(string appendix) => Path.EndsWith(appendix) ? Clone() : new AssetLocation(Domain, Path + appendix);
 
         public bool Equals(AssetLocation other) => other is not null && Domain == other.Domain && Path == other.Path;
         public override bool Equals(object obj) => obj is AssetLocation other && Equals(other);

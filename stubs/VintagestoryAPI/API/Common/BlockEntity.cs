@@ -32,9 +32,6 @@ namespace Vintagestory.API.Common
             TickHandlers.Remove(listenerId);
         }
 
-        public virtual long RegisterDelayedCallback(Action<float> onDelayedCallbackTick, int millisecondInterval) =>
-            Api.Event.RegisterCallback(onDelayedCallbackTick, millisecondInterval);
-
         /// <summary>Tells the world that this block entity changed: the server sends it to the client.</summary>
         public virtual void MarkDirty(bool redrawOnClient = false, IPlayer skipPlayer = null) =>
             Api?.World.BlockAccessor.MarkBlockEntityDirty(Pos);

@@ -44,7 +44,6 @@ namespace Vintagestory.API.Common
             return Math.Min(MaxStackSize - sinkStack.StackSize, sourceStack.StackSize);
         }
 
-        public string FirstCodePart() => Code.FirstCodePart();
         public override string ToString() => Code?.ToString();
     }
 

@@ -52,13 +52,6 @@ namespace Vintagestory.API.Common
             return taken;
         }
 
-        public virtual ItemStack TakeOutWhole()
-        {
-            var taken = Itemstack;
-            Itemstack = null;
-            return taken;
-        }
-
         public virtual void MarkDirty() => Inventory?.MarkSlotDirty(this);
 
         public override string ToString() => Itemstack?.ToString() ?? "(empty)";

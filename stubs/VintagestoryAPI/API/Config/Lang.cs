@@ -22,8 +22,6 @@ namespace Vintagestory.API.Config
             return args == null || args.Length == 0 ? value : string.Format(value, args);
         }
 
-        public static bool HasTranslation(string key) => Lookup(key) != null;
-
         private static string Lookup(string key)
         {
             int colon = key.IndexOf(':');

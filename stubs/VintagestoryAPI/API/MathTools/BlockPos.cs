@@ -27,7 +27,6 @@ namespace Vintagestory.API.MathTools
         public Vec3d ToVec3d(Vec3d into) => into.Set(X, Y, Z);
         public float DistanceTo(BlockPos pos) => (float)Math.Sqrt(DistanceSqTo(pos.X, pos.Y, pos.Z));
         public double DistanceSqTo(double x, double y, double z) => (X - x) * (X - x) + (Y - y) * (Y - y) + (Z - z) * (Z - z);
-        public int ManhattenDistance(BlockPos pos) => Math.Abs(X - pos.X) + Math.Abs(Y - pos.Y) + Math.Abs(Z - pos.Z);
 
         public bool Equals(BlockPos other) => other != null && X == other.X && Y == other.Y && Z == other.Z && dimension == other.dimension;
         public override bool Equals(object obj) => obj is BlockPos other && Equals(other);

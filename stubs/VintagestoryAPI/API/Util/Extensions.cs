@@ -1,4 +1,4 @@
-// Stand-in for the Vintage Story API (not the game): small helpers of the Util namespace.
+// Stand-in for the Vintage Story API (not the game): the Util namespace, which galvolor imports.
 namespace Vintagestory.API.Util
 {
     public static partial class ArrayExtensions
