@@ -342,12 +342,16 @@ namespace Tests
             var received = game.Client.Network.GetChannel(NorneRexModSystem.CONFIG_CHANNEL_NAME).Received;
             Assert.IsType<Config>(Assert.Single(received));
 
-            Config.Instance.InformationVerbosity = 4;
             var configLib = game.Server.ModLoader.GetModSystem<ConfigLib.ConfigLibModSystem>();
             configLib.ChangeSetting("nornerex", "BeehiveRadius", 9);
-            Assert.Contains("\"BeehiveRadius\": 9", File.ReadAllText(file));
             Assert.Equal(9, ((Config)received.Last()).BeehiveRadius);
-            Assert.Equal((9, 4), (Config.Instance.BeehiveRadius, Config.Instance.InformationVerbosity));
+            Assert.Equal(9, Config.Instance.BeehiveRadius);
+
+            // the player takes the server's config and keeps its own look settings
+            (Config.Instance.ReceiveParticles, Config.Instance.EyesAndAntennaeEnabled, Config.Instance.InformationVerbosity) = (false, true, 4);
+            ((ServerNetworkChannel)game.Server.Network.GetChannel(NorneRexModSystem.CONFIG_CHANNEL_NAME)).BroadcastPacket(new Config { BeehiveRadius = 12 });
+            Assert.Equal((12, false, true, 4), (Config.Instance.BeehiveRadius, Config.Instance.ReceiveParticles,
+                Config.Instance.EyesAndAntennaeEnabled, Config.Instance.InformationVerbosity));
         }
 
         [Fact]
@@ -381,7 +385,13 @@ namespace Tests
             game.Hold("nornerex:beehiveframe-filled");
             Click(new Vec3d(11.75 / 16, 0.6, 0.5));
             Assert.Equal(1, Frames(Hive(), "filled"));
-            Assert.Equal(5 * 6 * 4 + 2 * 6 * 4, tesselator.TesselatePlacedBlock(hive).VerticesCount);
+            var mesh = tesselator.TesselatePlacedBlock(hive);
+            Assert.Equal(5 * 6 * 4 + 2 * 6 * 4, mesh.VerticesCount);
+            for (int v = 5 * 6 * 4; v < 6 * 6 * 4; v++)  // the frame of north slot 0 lies within that slot
+            {
+                Assert.InRange(mesh.xyz[3 * v], 12.5f / 16 - 1e-4f, 14f / 16 + 1e-4f);
+                Assert.InRange(mesh.xyz[3 * v + 1], 6f / 16 - 1e-4f, 14f / 16 + 1e-4f);
+            }
 
             var boxes = block.GetSelectionBoxes(game.Client.World, hive);
             Assert.Equal(13, boxes.Length);

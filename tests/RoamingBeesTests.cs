@@ -137,18 +137,25 @@ namespace Tests
         {
             string file = Path.Combine(GamePaths.ModConfig, "RoamingBees.json");
             Assert.True(File.Exists(file));
+            var configLib = game.Server.ModLoader.GetModSystem<ConfigLibModSystem>();
 
-            RoamingConfig.Instance.ReceiveParticles = false; // the player's own choice
-            var local = RoamingConfig.Instance;
-            game.JoinPlayer();
-            Assert.NotSame(local, RoamingConfig.Instance);
-            Assert.False(RoamingConfig.Instance.ReceiveParticles);
-
+            // the values ConfigLib holds when it has loaded are assigned
             File.WriteAllText(file, File.ReadAllText(file).Replace("\"MaxGlobalRoamingBees\": 200", "\"MaxGlobalRoamingBees\": 50"));
-            game.Server.ModLoader.GetModSystem<ConfigLibModSystem>().ChangeSetting("roamingbees", "BeeRoamingRadius", 4);
+            configLib.StartServerSide(game.Server);
+            Assert.Equal(50, RoamingConfig.Instance.MaxGlobalRoamingBees);
+
+            // the player takes the server's config and keeps its own look settings
+            (RoamingConfig.Instance.ReceiveParticles, RoamingConfig.Instance.EyesAndAntennaeEnabled) = (false, true);
+            game.JoinPlayer();
+            var received = game.Client.Network.GetChannel(RoamingBeesModSystem.CONFIG_CHANNEL_NAME).Received;
+            Assert.Single(received);
+            ((ServerNetworkChannel)game.Server.Network.GetChannel(RoamingBeesModSystem.CONFIG_CHANNEL_NAME)).BroadcastPacket(new RoamingConfig { BeeRoamingRadius = 6 });
+            Assert.Equal((6, 200, false, true), (RoamingConfig.Instance.BeeRoamingRadius, RoamingConfig.Instance.MaxGlobalRoamingBees,
+                RoamingConfig.Instance.ReceiveParticles, RoamingConfig.Instance.EyesAndAntennaeEnabled));
+
+            configLib.ChangeSetting("roamingbees", "BeeRoamingRadius", 4);
             Assert.Equal((4, 50), (RoamingConfig.Instance.BeeRoamingRadius, RoamingConfig.Instance.MaxGlobalRoamingBees));
-            var sent = game.Client.Network.GetChannel(RoamingBeesModSystem.CONFIG_CHANNEL_NAME).Received.OfType<RoamingConfig>().Last();
-            Assert.Equal(4, sent.BeeRoamingRadius);
+            Assert.Equal(4, ((RoamingConfig)received.Last()).BeeRoamingRadius);
         }
     }
 }

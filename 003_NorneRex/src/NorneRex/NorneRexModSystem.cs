@@ -162,6 +162,7 @@ public class NorneRexModSystem : ModSystem
         
         Config.Instance.ReceiveParticles = oldValue.ReceiveParticles;
         Config.Instance.InformationVerbosity = oldValue.InformationVerbosity;
+        Config.Instance.EyesAndAntennaeEnabled = oldValue.EyesAndAntennaeEnabled;
     }
 
     /// <summary>

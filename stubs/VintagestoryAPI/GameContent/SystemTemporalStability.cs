@@ -6,8 +6,8 @@ namespace Vintagestory.GameContent
     public partial class TemporalStormRunTimeData
     {
         public bool nowStormActive;
-        /// <summary>Calendar total days at which the next storm starts.</summary>
-        public double nextStormTotalDays = 7;
+        /// <summary>Calendar total days at which the next storm starts: in a new game, 7 days after the host calendar's start (day 36).</summary>
+        public double nextStormTotalDays = 36 + 7;
     }
 
     public partial class SystemTemporalStability : ModSystem

@@ -7,7 +7,7 @@ public static class JsonObjectExtensions
 {
     /// <summary>
     /// Reads a map of facing (or "*" for any facing) to [x, y, z], e.g. { "north": [0.5, 0.2, 0.9], "*": [0.5, 0.2, 0.5] }.
-    /// Returns null when the property is missing; entries that are not three numbers are skipped.
+    /// Returns null when the property is not an object; arrays of another length than three are skipped, and an entry that is not an array of numbers throws.
     /// </summary>
     public static Dictionary<string, Vector3>? ParseVector3Map(this JsonObject json)
     {

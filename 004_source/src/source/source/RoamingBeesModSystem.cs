@@ -101,6 +101,7 @@ public class RoamingBeesModSystem : ModSystem
 
         // Particles are a client-side preference, so keep the local value instead of the server's.
         Config.Instance.ReceiveParticles = oldConfig.ReceiveParticles;
+        Config.Instance.EyesAndAntennaeEnabled = oldConfig.EyesAndAntennaeEnabled;
     }
 
     #endregion
