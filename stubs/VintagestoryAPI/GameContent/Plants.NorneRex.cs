@@ -38,7 +38,7 @@ namespace Vintagestory.GameContent
         public bool IsFlowering;
     }
 
-    public enum EnumFoliageState { Plain, Flowering, Fruiting, Ripe, DormantNoLeaves }
+    public enum EnumFoliageState { Plain, Flowering }
 
     public partial class BlockEntityFruitTreeFoliage : BlockEntity
     {

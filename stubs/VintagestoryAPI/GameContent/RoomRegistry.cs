@@ -12,8 +12,6 @@ namespace Vintagestory.GameContent
         public int ExitCount;
         public int SkylightCount;
         public int NonSkylightCount;
-        public int CoolingWallCount;
-        public int NonCoolingWallCount;
         public bool IsSmallRoom;
 
         public bool Contains(BlockPos pos) => Location?.Contains(pos) == true;

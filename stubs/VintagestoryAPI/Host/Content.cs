@@ -52,8 +52,6 @@ namespace Vintagestory.Host
             return null;
         }
 
-        public bool Exists(AssetLocation location) => TryGet(location) != null;
-
         /// <summary>All JSON files below category (e.g. "blocktypes") of every domain, keyed by their location.</summary>
         public List<(AssetLocation Location, JToken Json)> GetJsonFiles(string category)
         {
@@ -75,11 +73,11 @@ namespace Vintagestory.Host
     /// <summary>Builds block and item types as the game does: JSON files, patched by the mods' patches, expanded over their variant groups.</summary>
     public static partial class ContentLoader
     {
-        public static void Load(HostWorld world, ClassRegistry classes, HostAssetManager assets, ICollection<string> loadedModIds)
+        public static void Load(HostWorld world, ClassRegistry classes, HostAssetManager assets)
         {
             var blockFiles = assets.GetJsonFiles("blocktypes");
             var itemFiles = assets.GetJsonFiles("itemtypes");
-            ApplyPatches(assets, blockFiles.Concat(itemFiles).ToList(), loadedModIds, world.Logger);
+            ApplyPatches(assets, blockFiles.Concat(itemFiles).ToList(), world.Logger);
 
             world.BlockList.Clear();
             world.ItemList.Clear();
@@ -197,15 +195,13 @@ namespace Vintagestory.Host
             return item;
         }
 
-        /// <summary>Applies every domain's patches (add, addmerge, addeach, replace, remove on a JSON path) to the type files they name.</summary>
-        private static void ApplyPatches(HostAssetManager assets, List<(AssetLocation Location, JToken Json)> files, ICollection<string> loadedModIds, ILogger logger)
+        /// <summary>Applies every domain's patches ("add" on a JSON path: the mods' patches use no other op) to the type files they name.</summary>
+        private static void ApplyPatches(HostAssetManager assets, List<(AssetLocation Location, JToken Json)> files, ILogger logger)
         {
             foreach (var (patchLocation, patchFile) in assets.GetJsonFiles("patches"))
             {
                 foreach (JObject patch in Types(patchFile))
                 {
-                    if (patch["dependsOn"] is JArray deps && deps.Any(d => !loadedModIds.Contains(d["modid"]?.ToString()))) continue;
-                    if (patch["enabled"]?.Value<bool>() == false) continue;
                     var target = AssetLocation.Create(patch["file"].ToString(), patchLocation.Domain);
                     if (!target.Path.EndsWith(".json")) target.Path += ".json";
                     var file = files.FirstOrDefault(f => f.Location == target);
@@ -214,46 +210,32 @@ namespace Vintagestory.Host
                         logger.Warning("Patch {0}: file {1} not found", patchLocation, target);
                         continue;
                     }
+                    if (patch["op"].ToString().ToLowerInvariant() != "add") continue;
                     foreach (var type in Types(file.Json))
                     {
-                        ApplyPatch(type, patch["op"].ToString().ToLowerInvariant(), patch["path"].ToString(), patch["value"]);
+                        ApplyAdd(type, patch["path"].ToString(), patch["value"]);
                     }
                 }
             }
         }
 
-        private static void ApplyPatch(JToken root, string op, string path, JToken value)
+        /// <summary>Adds value at path, creating the objects and arrays on the way; "-" appends to an array.</summary>
+        private static void ApplyAdd(JToken root, string path, JToken value)
         {
             var parts = path.Trim('/').Split('/');
             JToken parent = root;
             for (int i = 0; i < parts.Length - 1; i++)
             {
                 var next = parent is JArray a ? a[int.Parse(parts[i])] : parent[parts[i]];
-                if (next == null && op != "remove") parent[parts[i]] = next = parts[i + 1] == "-" || int.TryParse(parts[i + 1], out _) ? new JArray() : new JObject();
-                if (next == null) return;
+                if (next == null) parent[parts[i]] = next = parts[i + 1] == "-" || int.TryParse(parts[i + 1], out _) ? new JArray() : new JObject();
                 parent = next;
             }
             string last = parts[^1];
-            switch (op)
+            if (parent is JArray array)
             {
-                case "add" when parent is JArray array:
-                    if (last == "-") array.Add(value.DeepClone()); else array.Insert(int.Parse(last), value.DeepClone());
-                    break;
-                case "addeach" when parent is JArray array:
-                    foreach (var each in value) array.Add(each.DeepClone());
-                    break;
-                case "add":
-                case "replace":
-                    if (parent is JArray replaced) replaced[int.Parse(last)] = value.DeepClone(); else parent[last] = value.DeepClone();
-                    break;
-                case "addmerge":
-                    if (parent[last] is JContainer existing && value is JContainer merged) existing.Merge(merged.DeepClone());
-                    else parent[last] = value.DeepClone();
-                    break;
-                case "remove":
-                    if (parent is JArray removed) removed.RemoveAt(int.Parse(last)); else ((JObject)parent).Remove(last);
-                    break;
+                if (last == "-") array.Add(value.DeepClone()); else array.Insert(int.Parse(last), value.DeepClone());
             }
+            else parent[last] = value.DeepClone();
         }
     }
 }

@@ -83,7 +83,7 @@ namespace Vintagestory.Host
             foreach (var api in sides) foreach (var system in api.ModLoader.Systems) system.Start(api);
             foreach (var api in sides)
             {
-                ContentLoader.Load(api.HostWorld, host.Classes, host.Assets, host.Mods.Select(m => m.Info.ModID).ToList());
+                ContentLoader.Load(api.HostWorld, host.Classes, host.Assets);
                 foreach (var system in api.ModLoader.Systems) system.AssetsLoaded(api);
             }
             foreach (var system in host.Server.ModLoader.Systems) system.StartServerSide(host.Server);
@@ -136,7 +136,6 @@ namespace Vintagestory.Host
                 foreach (var system in systems) system.Mod = mod;
                 mod.Systems = systems;
                 mod.Logger ??= api.Logger;
-                api.ModLoader.ModList.Add(mod);
                 api.ModLoader.Systems.AddRange(systems.Where(s => s.ShouldLoad(api)));
             }
             var ordered = api.ModLoader.Systems.OrderBy(s => s.ExecuteOrder()).ToList();

@@ -78,10 +78,7 @@ namespace Vintagestory.Host
     /// <summary>The mod systems of one side, in the order they were started.</summary>
     public partial class HostModLoader : IModLoader
     {
-        public List<Mod> ModList { get; } = new();
         public List<ModSystem> Systems { get; } = new();
-
-        public IEnumerable<Mod> Mods => ModList;
 
         public T GetModSystem<T>(bool withInheritance = true) where T : ModSystem =>
             (T)Systems.FirstOrDefault(s => withInheritance ? s is T : s.GetType() == typeof(T));
@@ -117,7 +114,6 @@ namespace Vintagestory.Host
             Add(new Listener { Handler = onDelayedCallbackTick, Due = host.ElapsedMilliseconds + millisecondDelay, Last = host.ElapsedMilliseconds, Once = true });
 
         public void UnregisterGameTickListener(long listenerId) => listeners.Remove(listenerId);
-        public void UnregisterCallback(long listenerId) => listeners.Remove(listenerId);
 
         private long Add(Listener listener)
         {

@@ -20,7 +20,6 @@ namespace Vintagestory.Host
         public int DayOfYear => (int)(TotalDays % DaysPerYear);
         /// <summary>1 to 12.</summary>
         public int Month => DayOfYear / DaysPerMonth + 1;
-        public float YearRel => (float)(TotalDays % DaysPerYear / DaysPerYear);
 
         /// <summary>Northern seasons by month: March to May spring, June to August summer, September to November fall.</summary>
         public EnumSeason GetSeason(BlockPos pos) => Month switch

@@ -50,7 +50,6 @@ namespace Vintagestory.Host
     public partial class HostPlayer : IServerPlayer, IClientPlayer
     {
         public string PlayerUID => "player-1";
-        public string PlayerName => "Player";
         public EntityPlayer Entity { get; }
         public PlayerInventory Inventory { get; }
         public IPlayerInventoryManager InventoryManager => Inventory;
@@ -60,7 +59,7 @@ namespace Vintagestory.Host
         public HostPlayer(HostWorld world, PlayerInventory inventory, EntityPos pos, EntityControls controls)
         {
             Inventory = inventory;
-            Entity = new EntityPlayer { Player = this, World = world, Api = world.Api, Pos = pos, Controls = controls, EntityId = 1 };
+            Entity = new EntityPlayer { Player = this, World = world, Api = world.Api, Pos = pos, Controls = controls };
         }
     }
 }

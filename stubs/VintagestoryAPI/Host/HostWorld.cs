@@ -35,18 +35,14 @@ namespace Vintagestory.Host
         public IGameCalendar Calendar => host.Calendar;
         public ILogger Logger => api.Logger;
         public Random Rand { get; set; } = new Random();
-        public long ElapsedMilliseconds => host.ElapsedMilliseconds;
         public IList<Block> Blocks => BlockList;
-        public IList<Item> Items => ItemList;
         public IPlayer[] AllOnlinePlayers => host.Joined ? new IPlayer[] { PlayerOfThisSide } : Array.Empty<IPlayer>();
         public ITreeAttribute Config => host.WorldConfig;
         protected abstract IPlayer PlayerOfThisSide { get; }
 
         public Block GetBlock(int blockId) => blockId >= 0 && blockId < BlockList.Count ? BlockList[blockId] : null;
         public Block GetBlock(AssetLocation blockCode) => ByCode.TryGetValue(blockCode, out var c) ? c as Block : null;
-        public Item GetItem(int itemId) => ItemList.FirstOrDefault(i => i.ItemId == itemId);
         public Item GetItem(AssetLocation itemCode) => ByCode.TryGetValue(itemCode, out var c) ? c as Item : null;
-        public IPlayer PlayerByUid(string playerUid) => AllOnlinePlayers.FirstOrDefault(p => p.PlayerUID == playerUid);
 
         public Block GetBlock(BlockPos pos) => BlockList[blockIds.TryGetValue(pos, out int id) ? id : 0];
         public Block GetBlock(int x, int y, int z) => GetBlock(new BlockPos(x, y, z));

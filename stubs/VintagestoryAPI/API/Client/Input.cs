@@ -11,10 +11,7 @@ namespace Vintagestory.API.Client
     public enum HotkeyType
     {
         CharacterControls,
-        GUIOrOtherControls,
-        HelpAndOverlays,
-        MouseModifiers,
-        DevTool
+        GUIOrOtherControls
     }
 
     public class KeyCombination

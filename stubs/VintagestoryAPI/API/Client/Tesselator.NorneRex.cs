@@ -8,7 +8,6 @@ namespace Vintagestory.API.Common
 {
     public partial class Shape
     {
-        public Dictionary<string, string> Textures;
         public ShapeElement[] Elements = Array.Empty<ShapeElement>();
     }
 
@@ -20,10 +19,9 @@ namespace Vintagestory.API.Common
         public Dictionary<string, ShapeElementFace> Faces = new();
     }
 
+    /// <summary>A face of an element: the mesh takes only which faces there are.</summary>
     public partial class ShapeElementFace
     {
-        public string Texture;
-        public float[] Uv;
     }
 }
 
@@ -35,8 +33,6 @@ namespace Vintagestory.API.Client
         public List<float> xyz = new();
 
         public int VerticesCount => xyz.Count / 3;
-
-        public void AddVertex(float x, float y, float z) { xyz.Add(x); xyz.Add(y); xyz.Add(z); }
 
         public MeshData Clone() => new MeshData { xyz = new List<float>(xyz) };
 

@@ -3,7 +3,7 @@ using Vintagestory.API.MathTools;
 
 namespace Vintagestory.API.Common
 {
-    public enum EnumGetClimateMode { WorldGenValues, NowValues, ForSuppliedDateValues, ForSuppliedDate_TemperatureOnly, ForSuppliedDate_TemperatureRainfallOnly }
+    public enum EnumGetClimateMode { NowValues, ForSuppliedDate_TemperatureOnly }
 
     public partial class ClimateCondition
     {

@@ -10,7 +10,7 @@ namespace Vintagestory.API.Common
     public enum EnumItemClass { Block = 0, Item = 1 }
     public enum EnumHandHandling { NotHandled, Handled, PreventDefault, PreventDefaultAction, PreventDefaultAnimation }
     public enum EnumHandling { PassThrough, Handled, PreventDefault, PreventSubsequent }
-    public enum EnumTool { Knife, Pickaxe, Axe, Sword, Shovel, Hammer, Hoe, Saw, Chisel, Scythe, Shears, Spear, Bow, Sling, Wrench, Probe, Meter }
+    public enum EnumTool { Knife }
     public enum EnumMergePriority { AutoMerge, DirectMerge, ConfirmedMerge }
 
     public partial class CollectibleObject
@@ -55,7 +55,6 @@ namespace Vintagestory.API.Common
 
     public partial class Item : CollectibleObject
     {
-        public int ItemId { get => Id; set => Id = value; }
     }
 
     public partial class Block : CollectibleObject
@@ -143,12 +142,9 @@ namespace Vintagestory.API.Common
             return sb.ToString();
         }
 
-        public virtual string GetPlacedBlockName(IWorldAccessor world, BlockPos pos) => GetHeldItemName(new ItemStack(this));
-
         public virtual Cuboidf[] GetSelectionBoxes(IBlockAccessor blockAccessor, BlockPos pos) => SelectionBoxes;
 
         public T GetBehavior<T>() where T : BlockBehavior => BlockBehaviors.OfType<T>().FirstOrDefault();
-        public bool HasBehavior<T>() where T : BlockBehavior => GetBehavior<T>() != null;
     }
 
     /// <summary>Behaviour that a block type's JSON attaches by name ("behaviors").</summary>
@@ -172,7 +168,6 @@ namespace Vintagestory.API.Common
         public BlockPos Position;
         public BlockFacing Face;
         public Vec3d HitPosition = new Vec3d(0.5, 0.5, 0.5);
-        public int SelectionBoxIndex;
 
         public BlockSelection() { }
         public BlockSelection(BlockPos pos, BlockFacing face, Block block = null) { Position = pos; Face = face; }

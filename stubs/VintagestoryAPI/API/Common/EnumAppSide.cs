@@ -6,6 +6,5 @@ namespace Vintagestory.API.Common
     public static class EnumAppSideExtensions
     {
         public static bool IsServer(this EnumAppSide side) => side == EnumAppSide.Server;
-        public static bool IsClient(this EnumAppSide side) => side == EnumAppSide.Client;
     }
 }

@@ -27,7 +27,6 @@ namespace Vintagestory.API.Common
 
     public partial interface IModLoader
     {
-        IEnumerable<Mod> Mods { get; }
         T GetModSystem<T>(bool withInheritance = true) where T : ModSystem;
         ModSystem GetModSystem(string fullName);
         bool IsModSystemEnabled(string fullName);
@@ -38,7 +37,6 @@ namespace Vintagestory.API.Common
         long RegisterGameTickListener(Action<float> onGameTick, int millisecondInterval, int initialDelayOffsetMs = 0);
         void UnregisterGameTickListener(long listenerId);
         long RegisterCallback(Action<float> onDelayedCallbackTick, int millisecondDelay);
-        void UnregisterCallback(long listenerId);
     }
 
     public partial interface IAsset
@@ -53,7 +51,6 @@ namespace Vintagestory.API.Common
     {
         IAsset Get(AssetLocation location);
         IAsset TryGet(AssetLocation location, bool loadAsset = true);
-        bool Exists(AssetLocation location);
     }
 
     public partial interface IWorldAccessor
@@ -64,17 +61,13 @@ namespace Vintagestory.API.Common
         IGameCalendar Calendar { get; }
         ILogger Logger { get; }
         Random Rand { get; }
-        long ElapsedMilliseconds { get; }
         IList<Block> Blocks { get; }
-        IList<Item> Items { get; }
         IPlayer[] AllOnlinePlayers { get; }
         ITreeAttribute Config { get; }
 
         Block GetBlock(int blockId);
         Block GetBlock(AssetLocation blockCode);
-        Item GetItem(int itemId);
         Item GetItem(AssetLocation itemCode);
-        IPlayer PlayerByUid(string playerUid);
         Entity SpawnItemEntity(ItemStack itemstack, Vec3d position, Vec3d velocity = null);
         long RegisterCallback(Action<float> onDelayedCallbackTick, int millisecondDelay);
         long RegisterGameTickListener(Action<float> onGameTick, int millisecondInterval, int initialDelayOffsetMs = 0);
@@ -94,7 +87,6 @@ namespace Vintagestory.API.Common
         T GetBlockEntity<T>(BlockPos pos) where T : BlockEntity;
         void MarkBlockDirty(BlockPos pos, IPlayer skipPlayer = null);
         void MarkBlockEntityDirty(BlockPos pos);
-        void BreakBlock(BlockPos pos, IPlayer byPlayer, float dropQuantityMultiplier = 1);
         /// <summary>Calls onBlock for every block from minPos to maxPos (both inclusive, air too).</summary>
         void WalkBlocks(BlockPos minPos, BlockPos maxPos, Action<Block, int, int, int> onBlock, bool centerOrder = false);
     }
@@ -105,12 +97,9 @@ namespace Vintagestory.API.Common
         double TotalDays { get; }
         float HourOfDay { get; }
         float HoursPerDay { get; }
-        int DaysPerYear { get; }
         int DaysPerMonth { get; }
         int Year { get; }
         int Month { get; }
-        int DayOfYear { get; }
-        float YearRel { get; }
         EnumSeason GetSeason(BlockPos pos);
     }
 

@@ -18,7 +18,6 @@ namespace Vintagestory.API.Common
         public Item Item => Collectible as Item;
         public int Id => Collectible.Id;
         public EnumItemClass Class => Collectible.ItemClass;
-        public ITreeAttribute TempAttributes { get; set; } = new TreeAttribute();
 
         public string GetName() => Collectible.GetHeldItemName(this);
 
@@ -65,7 +64,6 @@ namespace Vintagestory.API.Common
 
         public virtual int Count => slots.Length;
         public virtual ItemSlot this[int slotId] { get => slots[slotId]; set => slots[slotId] = value; }
-        public IEnumerable<ItemSlot> Slots => slots;
 
         public virtual void MarkSlotDirty(ItemSlot slot) => SlotModified?.Invoke(Array.IndexOf(slots, slot));
     }

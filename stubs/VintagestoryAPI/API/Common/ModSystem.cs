@@ -35,21 +35,18 @@ namespace Vintagestory.API.Common
         public IReadOnlyCollection<ModSystem> Systems { get; internal set; }
     }
 
-    public enum EnumLogType { Chat, Event, StoryEvent, Build, VerboseDebug, Debug, Notification, Warning, Error, Fatal, Audit }
+    public enum EnumLogType { Event, VerboseDebug, Debug, Notification, Warning, Error }
 
     public partial interface ILogger
     {
         void Log(EnumLogType logType, string format, params object[] args);
-        void LogRaw(EnumLogType logType, string message);
         void Notification(string format, params object[] args);
         void Warning(string format, params object[] args);
-        void Warning(Exception e);
         void Error(string format, params object[] args);
         void Error(Exception e);
         void Debug(string format, params object[] args);
         void VerboseDebug(string format, params object[] args);
         void Event(string format, params object[] args);
-        void Audit(string format, params object[] args);
     }
 
     /// <summary>Keeps every line it is given (prefixed by its source) in a shared list, so the host can print and tests read it.</summary>
@@ -60,22 +57,18 @@ namespace Vintagestory.API.Common
 
         public Logger(string prefix, List<string> lines) { this.prefix = prefix; Lines = lines; }
 
-        public void LogRaw(EnumLogType logType, string message)
+        public void Log(EnumLogType logType, string format, params object[] args)
         {
+            string message = args == null || args.Length == 0 ? format : string.Format(format, args);
             lock (Lines) Lines.Add($"[{prefix} {logType}] {message}");
         }
 
-        public void Log(EnumLogType logType, string format, params object[] args) =>
-            LogRaw(logType, args == null || args.Length == 0 ? format : string.Format(format, args));
-
         public void Notification(string format, params object[] args) => Log(EnumLogType.Notification, format, args);
         public void Warning(string format, params object[] args) => Log(EnumLogType.Warning, format, args);
-        public void Warning(Exception e) => LogRaw(EnumLogType.Warning, e.ToString());
         public void Error(string format, params object[] args) => Log(EnumLogType.Error, format, args);
-        public void Error(Exception e) => LogRaw(EnumLogType.Error, e.ToString());
+        public void Error(Exception e) => Log(EnumLogType.Error, "{0}", e);
         public void Debug(string format, params object[] args) => Log(EnumLogType.Debug, format, args);
         public void VerboseDebug(string format, params object[] args) => Log(EnumLogType.VerboseDebug, format, args);
         public void Event(string format, params object[] args) => Log(EnumLogType.Event, format, args);
-        public void Audit(string format, params object[] args) => Log(EnumLogType.Audit, format, args);
     }
 }

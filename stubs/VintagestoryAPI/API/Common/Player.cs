@@ -1,5 +1,4 @@
 // Stand-in for the Vintage Story API (not the game): the player, its inventories and its entity.
-using Vintagestory.API.Datastructures;
 using Vintagestory.API.MathTools;
 
 namespace Vintagestory.API.Common
@@ -7,7 +6,6 @@ namespace Vintagestory.API.Common
     public partial interface IPlayer
     {
         string PlayerUID { get; }
-        string PlayerName { get; }
         Entities.EntityPlayer Entity { get; }
         IPlayerInventoryManager InventoryManager { get; }
         BlockSelection CurrentBlockSelection { get; }
@@ -26,7 +24,7 @@ namespace Vintagestory.API.Common.Entities
     public partial class EntityPos
     {
         public double X, Y, Z;
-        public float Yaw, Pitch;
+        public float Yaw;
         public int Dimension;
 
         public Vec3d XYZ => new Vec3d(X, Y, Z);
@@ -42,14 +40,10 @@ namespace Vintagestory.API.Common.Entities
 
     public partial class Entity
     {
-        public long EntityId;
         public IWorldAccessor World;
         public ICoreAPI Api;
         public EntityPos Pos = new EntityPos();
-        public EntityPos ServerPos => Pos;
         public EntityPos SidedPos => Pos;
-        public ITreeAttribute WatchedAttributes = new TreeAttribute();
-        public bool Alive = true;
     }
 
     public partial class EntityItem : Entity

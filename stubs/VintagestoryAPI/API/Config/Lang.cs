@@ -43,7 +43,6 @@ namespace Vintagestory.API.Config
         /// <summary>The game's data folder; the host sets it (a test uses a temporary folder).</summary>
         public static string DataPath { get; set; } = Path.Combine(Path.GetTempPath(), "VintagestoryData");
         public static string ModConfig => Path.Combine(DataPath, "ModConfig");
-        public static string Logs => Path.Combine(DataPath, "Logs");
     }
 }
 

@@ -11,14 +11,10 @@ namespace Vintagestory.API.Datastructures
 
         public JsonObject this[string key] => new JsonObject(Token is JObject obj ? obj[key] : null);
         public bool Exists => Token != null && Token.Type != JTokenType.Null;
-        public bool KeyExists(string key) => Token is JObject obj && obj[key] != null;
 
         public string AsString(string defaultValue = null) => Exists ? Token.ToObject<string>() : defaultValue;
         public int AsInt(int defaultValue = 0) => TryValue(defaultValue);
         public float AsFloat(float defaultValue = 0) => TryValue(defaultValue);
-        public double AsDouble(double defaultValue = 0) => TryValue(defaultValue);
-        public bool AsBool(bool defaultValue = false) => TryValue(defaultValue);
-        public JsonObject[] AsArray() => Token is JArray arr ? arr.Select(t => new JsonObject(t)).ToArray() : null;
         public T AsObject<T>(T defaultValue = default) => Exists ? Token.ToObject<T>() : defaultValue;
 
         private T TryValue<T>(T defaultValue)

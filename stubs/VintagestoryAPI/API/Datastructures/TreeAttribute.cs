@@ -11,8 +11,6 @@ namespace Vintagestory.API.Datastructures
         void SetString(string key, string value);
         int GetInt(string key, int defaultValue = 0);
         void SetInt(string key, int value);
-        long GetLong(string key, long defaultValue = 0);
-        void SetLong(string key, long value);
         float GetFloat(string key, float defaultValue = 0);
         void SetFloat(string key, float value);
         double GetDouble(string key, double defaultValue = 0);
@@ -20,8 +18,6 @@ namespace Vintagestory.API.Datastructures
         bool GetBool(string key, bool defaultValue = false);
         void SetBool(string key, bool value);
         ITreeAttribute GetTreeAttribute(string key);
-        ITreeAttribute GetOrAddTreeAttribute(string key);
-        void SetAttribute(string key, object value);
         ITreeAttribute Clone();
     }
 
@@ -41,8 +37,6 @@ namespace Vintagestory.API.Datastructures
         public void SetString(string key, string value) => values[key] = value;
         public int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out var v) && v != null && v is not string && v is IConvertible ? Convert.ToInt32(v) : defaultValue;
         public void SetInt(string key, int value) => values[key] = value;
-        public long GetLong(string key, long defaultValue = 0) => values.TryGetValue(key, out var v) && v is IConvertible && v is not string ? Convert.ToInt64(v) : defaultValue;
-        public void SetLong(string key, long value) => values[key] = value;
         public float GetFloat(string key, float defaultValue = 0) => values.TryGetValue(key, out var v) && v is IConvertible && v is not string ? Convert.ToSingle(v) : defaultValue;
         public void SetFloat(string key, float value) => values[key] = value;
         public double GetDouble(string key, double defaultValue = 0) => values.TryGetValue(key, out var v) && v is IConvertible && v is not string ? Convert.ToDouble(v) : defaultValue;
@@ -50,14 +44,6 @@ namespace Vintagestory.API.Datastructures
         public bool GetBool(string key, bool defaultValue = false) => Get(key, defaultValue);
         public void SetBool(string key, bool value) => values[key] = value;
         public ITreeAttribute GetTreeAttribute(string key) => Get<ITreeAttribute>(key, null);
-        public ITreeAttribute GetOrAddTreeAttribute(string key)
-        {
-            if (GetTreeAttribute(key) is ITreeAttribute tree) return tree;
-            var added = new TreeAttribute();
-            values[key] = added;
-            return added;
-        }
-        public void SetAttribute(string key, object value) => values[key] = value;
 
         public ITreeAttribute Clone()
         {

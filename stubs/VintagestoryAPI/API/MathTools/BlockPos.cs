@@ -63,29 +63,22 @@ namespace Vintagestory.API.MathTools
 
     public partial class BlockFacing
     {
-        public static readonly BlockFacing NORTH = new BlockFacing("north", 0, 0, new Vec3i(0, 0, -1));
-        public static readonly BlockFacing EAST = new BlockFacing("east", 1, 1, new Vec3i(1, 0, 0));
-        public static readonly BlockFacing SOUTH = new BlockFacing("south", 2, 2, new Vec3i(0, 0, 1));
-        public static readonly BlockFacing WEST = new BlockFacing("west", 3, 3, new Vec3i(-1, 0, 0));
-        public static readonly BlockFacing UP = new BlockFacing("up", 4, -1, new Vec3i(0, 1, 0));
-        public static readonly BlockFacing DOWN = new BlockFacing("down", 5, -1, new Vec3i(0, -1, 0));
+        public static readonly BlockFacing NORTH = new BlockFacing("north", 0, new Vec3i(0, 0, -1));
+        public static readonly BlockFacing EAST = new BlockFacing("east", 1, new Vec3i(1, 0, 0));
+        public static readonly BlockFacing SOUTH = new BlockFacing("south", 2, new Vec3i(0, 0, 1));
+        public static readonly BlockFacing WEST = new BlockFacing("west", 3, new Vec3i(-1, 0, 0));
+        public static readonly BlockFacing UP = new BlockFacing("up", 4, new Vec3i(0, 1, 0));
+        public static readonly BlockFacing DOWN = new BlockFacing("down", 5, new Vec3i(0, -1, 0));
         public static readonly BlockFacing[] ALLFACES = { NORTH, EAST, SOUTH, WEST, UP, DOWN };
-        public static readonly BlockFacing[] HORIZONTALS = { NORTH, EAST, SOUTH, WEST };
 
         public string Code { get; }
         public int Index { get; }
-        public int HorizontalAngleIndex { get; }
         public Vec3i Normali { get; }
-        public bool IsHorizontal => HorizontalAngleIndex >= 0;
 
-        private BlockFacing(string code, int index, int horizontalAngleIndex, Vec3i normal)
+        private BlockFacing(string code, int index, Vec3i normal)
         {
-            Code = code; Index = index; HorizontalAngleIndex = horizontalAngleIndex; Normali = normal;
+            Code = code; Index = index; Normali = normal;
         }
-
-        public BlockFacing Opposite => ALLFACES[Index < 4 ? (Index + 2) % 4 : 9 - Index];
-
-        public static BlockFacing FromCode(string code) => ALLFACES.FirstOrDefault(f => f.Code == code?.ToLowerInvariant());
 
         /// <summary>The horizontal facing that a yaw (radians, 0 = looking south... counter-clockwise) points to.</summary>
         public static BlockFacing HorizontalFromAngle(float radians)

@@ -1,8 +1,7 @@
-// Stand-in for the Vintage Story API (not the game): the Util namespace, which galvolor imports.
+// Stand-in for the Vintage Story API (not the game): the Util namespace, which galvolor imports and uses nothing of.
 namespace Vintagestory.API.Util
 {
     public static partial class ArrayExtensions
     {
-        public static T[] Append<T>(this T[] array, T value) => array.Concat(new[] { value }).ToArray();
     }
 }

@@ -11,13 +11,10 @@ namespace Vintagestory.API.Client
 
     public class CairoFont
     {
-        public double UnscaledFontsize { get; set; }
-        public double[] Color { get; set; } = { 1, 1, 1, 1 };
         public EnumTextOrientation Orientation { get; set; } = EnumTextOrientation.Left;
 
         public CairoFont(double unscaledFontsize)
         {
-            UnscaledFontsize = unscaledFontsize;
         }
 
         public static CairoFont WhiteSmallText() => new CairoFont(16);

@@ -8,11 +8,10 @@ namespace Vintagestory.API.Client
 {
     public enum EnumDialogArea
     {
-        None,
         LeftTop, CenterTop, RightTop,
-        LeftMiddle, CenterMiddle, RightMiddle,
+        CenterMiddle,
         LeftBottom, CenterBottom, RightBottom,
-        LeftFixed, CenterFixed, RightFixed
+        CenterFixed
     }
 
     public enum ElementSizing

@@ -15,14 +15,12 @@ namespace Vintagestory.API.Client
     {
         private readonly Stack<ElementBounds> parentBounds = new Stack<ElementBounds>();
 
-        public string DialogName { get; }
         public ElementBounds Bounds { get; private set; }
         public List<GuiElement> Elements { get; } = new List<GuiElement>();
         public bool Composed { get; private set; }
 
         public GuiComposer(string dialogName, ElementBounds bounds)
         {
-            DialogName = dialogName;
             Bounds = bounds;
         }
 
@@ -134,31 +132,20 @@ namespace Vintagestory.API.Client
     public class GuiElementDialogTitleBar : GuiElement
     {
         private readonly string title;
-        private readonly Action onClose;
 
-        public GuiElementDialogTitleBar(string title, Action onClose, ElementBounds bounds) : base(bounds)
+        public GuiElementDialogTitleBar(string title, ElementBounds bounds) : base(bounds)
         {
             this.title = title;
-            this.onClose = onClose;
         }
 
         public override string Text => title;
-
-        /// <summary>A click on the close button.</summary>
-        public void Close()
-        {
-            onClose?.Invoke();
-        }
     }
 
     /// <summary>A dialog background or game overlay: draws no text.</summary>
     public class GuiElementDialogBackground : GuiElement
     {
-        public float Alpha { get; }
-
-        public GuiElementDialogBackground(ElementBounds bounds, float alpha) : base(bounds)
+        public GuiElementDialogBackground(ElementBounds bounds) : base(bounds)
         {
-            Alpha = alpha;
         }
     }
 
@@ -232,17 +219,17 @@ namespace Vintagestory.API.Client
     {
         public static GuiComposer AddShadedDialogBG(this GuiComposer composer, ElementBounds bounds, bool withTitleBar = true, double strokeWidth = 5, float alpha = 0.75f)
         {
-            return composer.AddElement(new GuiElementDialogBackground(bounds, alpha));
+            return composer.AddElement(new GuiElementDialogBackground(bounds));
         }
 
         public static GuiComposer AddGameOverlay(this GuiComposer composer, ElementBounds bounds, double[] backgroundColor = null)
         {
-            return composer.AddElement(new GuiElementDialogBackground(bounds, 1));
+            return composer.AddElement(new GuiElementDialogBackground(bounds));
         }
 
         public static GuiComposer AddDialogTitleBar(this GuiComposer composer, string text, Action onClose = null, CairoFont font = null, ElementBounds bounds = null)
         {
-            return composer.AddElement(new GuiElementDialogTitleBar(text, onClose, bounds ?? ElementBounds.Fixed(0, 0, 0, 30)));
+            return composer.AddElement(new GuiElementDialogTitleBar(text, bounds ?? ElementBounds.Fixed(0, 0, 0, 30)));
         }
 
         public static GuiComposer AddStaticText(this GuiComposer composer, string text, CairoFont font, ElementBounds bounds, string key = null)
