@@ -202,6 +202,7 @@ namespace Vintagestory.Host
             {
                 foreach (JObject patch in Types(patchFile))
                 {
+                    if (patch["op"].ToString().ToLowerInvariant() != "add") continue;
                     var target = AssetLocation.Create(patch["file"].ToString(), patchLocation.Domain);
                     if (!target.Path.EndsWith(".json")) target.Path += ".json";
                     var file = files.FirstOrDefault(f => f.Location == target);
@@ -210,7 +211,6 @@ namespace Vintagestory.Host
                         logger.Warning("Patch {0}: file {1} not found", patchLocation, target);
                         continue;
                     }
-                    if (patch["op"].ToString().ToLowerInvariant() != "add") continue;
                     foreach (var type in Types(file.Json))
                     {
                         ApplyAdd(type, patch["path"].ToString(), patch["value"]);
