@@ -101,7 +101,7 @@ namespace Tests
             Select(settings, "HUDPositionDropdown", "BOTTOM_RIGHT");
             settings.GetSwitch("ToggleShowRealtime").Toggle();
             Assert.Equal("Spring, 20.0 °C", game.DialogTexts(Clock)[0]);
-            game.PressKey(97, shift: true);
+            settings.Elements.OfType<GuiElementDialogTitleBar>().Single().Close();
 
             Assert.Null(game.OpenDialog("modSettingsDialog"));
             var lines = game.DialogTexts(Clock).ToList();

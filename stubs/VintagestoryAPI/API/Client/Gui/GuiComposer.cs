@@ -132,13 +132,21 @@ namespace Vintagestory.API.Client
     public class GuiElementDialogTitleBar : GuiElement
     {
         private readonly string title;
+        private readonly Action onClose;
 
-        public GuiElementDialogTitleBar(string title, ElementBounds bounds) : base(bounds)
+        public GuiElementDialogTitleBar(string title, Action onClose, ElementBounds bounds) : base(bounds)
         {
             this.title = title;
+            this.onClose = onClose;
         }
 
         public override string Text => title;
+
+        /// <summary>A click on the close button.</summary>
+        public void Close()
+        {
+            onClose?.Invoke();
+        }
     }
 
     /// <summary>A dialog background or game overlay: draws no text.</summary>
@@ -229,7 +237,7 @@ namespace Vintagestory.API.Client
 
         public static GuiComposer AddDialogTitleBar(this GuiComposer composer, string text, Action onClose = null, CairoFont font = null, ElementBounds bounds = null)
         {
-            return composer.AddElement(new GuiElementDialogTitleBar(text, bounds ?? ElementBounds.Fixed(0, 0, 0, 30)));
+            return composer.AddElement(new GuiElementDialogTitleBar(text, onClose, bounds ?? ElementBounds.Fixed(0, 0, 0, 30)));
         }
 
         public static GuiComposer AddStaticText(this GuiComposer composer, string text, CairoFont font, ElementBounds bounds, string key = null)
