@@ -124,7 +124,7 @@ namespace Tests
         [Fact]
         public void ClockIsEmptyWhenEveryLineIsOff()
         {
-            var game = Join();
+            var game = Join(g => g.WorldConfig.SetString("temporalStorms", "off"));
             game.Rooms.Add(new Room { Location = new Cuboidi(-3, -1, -3, 3, 3, 3), ExitCount = 0 });
             ChangeSettings(game, settings =>
             {
@@ -139,6 +139,12 @@ namespace Tests
             ChangeSettings(game, settings => settings.GetSwitch("ToggleRoomIndicator").Toggle());
             Assert.Empty(game.DialogTexts(Clock));
             Assert.StartsWith("hudclock:textures/hud/room-large.png", Assert.Single(game.OpenDialog(Clock).SingleComposer.Drawn));
+
+            // the season alone, while the client has no calendar yet
+            ChangeSettings(game, settings => settings.GetSwitch("ToggleSeason").Toggle());
+            game.Client.World.Calendar = null;
+            game.Run(2.5);
+            Assert.Equal(new[] { "" }, game.DialogTexts(Clock));
         }
 
         [Theory]

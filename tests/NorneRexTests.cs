@@ -1,7 +1,9 @@
+using System.Reflection;
 using System.Text;
 using NorneRex;
 using NorneRex.BlockEntities;
 using NorneRex.Particles;
+using NorneRex.Registry;
 using Vintagestory.API.Client;
 using Vintagestory.API.Common;
 using Vintagestory.API.Datastructures;
@@ -114,6 +116,13 @@ namespace Tests
             Click(Body);
             Assert.False(ClientHive().IsOpen);
             Assert.Contains("game:sounds/block/door", game.Server.World.Sounds);
+
+            // an east-facing hive takes the frame into the slot whose box the player points at
+            var east = new BlockPos(5, 1, 0);
+            PlaceHive(east, "east", bees: false);
+            game.Hold("nornerex:beehiveframe-empty");
+            Click(game.Client.World.GetBlock(east).GetSelectionBoxes(game.Client.World, east)[5 + 2].Center, pos: east);
+            Assert.False(Hive(east).Inventory[2].Empty);
         }
 
         [Fact]
@@ -257,6 +266,24 @@ namespace Tests
             game.SetBlock("game:crop-flax-1", new BlockPos(2, 1, -2));
             Assert.Equal("In range of 2 beehives as a crop", game.BlockInfo(new BlockPos(2, 1, -2)));
             Assert.Equal("In range of 2 beehives (+20% growth speed)", game.BlockInfo(new BlockPos(2, 0, -2)));
+
+            // a hive on a soil floor: its scan is complete only once it has reached the flower it checks last, straight above
+            var onSoil = new BlockPos(40, 1, 0);
+            for (int x = -3; x <= 3; x++)
+                for (int z = -3; z <= 3; z++)
+                    for (int y = -1; y <= 0; y++) game.SetBlock("game:soil-low-none", onSoil.AddCopy(x, y - 1, z));
+            game.SetBlock("game:flower-cornflower", onSoil.UpCopy(4));
+            PlaceHive(onSoil, bees: false);
+            var registry = (PlantPositionRegistry)typeof(NorneRexModSystem).GetProperty("PlantPositionRegistry", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(game.Server.ModLoader.GetModSystem<NorneRexModSystem>());
+            float progress = 0;
+            int flowers = 0;
+            while (progress < 1)
+            {
+                game.Run(0.02);
+                (flowers, _, progress, _) = registry.GetPlantCountsNearPosition(onSoil, 4);
+            }
+            Assert.Equal(1, flowers);
         }
 
         [Fact]

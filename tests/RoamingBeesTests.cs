@@ -59,6 +59,34 @@ namespace Tests
         }
 
         [Fact]
+        public void PlantScanOfASkepOnASoilFloorIsCompleteOnlyOnceItReachedItsLastPosition()
+        {
+            for (int x = -3; x <= 3; x++)
+                for (int z = -3; z <= 3; z++)
+                    for (int y = 1; y <= 2; y++) game.SetBlock("game:soil-medium-none", skep.AddCopy(x, -y, z));
+            game.SetBlock("game:flower-cornflower", skep.UpCopy(8)); // straight above at the radius: the scan's last position
+            game.SetBlock("game:skep-reed-populated-north", skep);
+            var registry = game.Server.ModLoader.GetModSystem<PlantPositionRegistryModSystem>();
+            float progress = 0;
+            int flowers = 0;
+            while (progress < 1)
+            {
+                game.Run(0.02);
+                (flowers, _, progress, _) = registry.GetPlantCountsNearPosition(skep, 8);
+            }
+            Assert.Equal(1, flowers);
+        }
+
+        [Fact]
+        public void BeePastItsLastPathPointIdlesWithoutATarget()
+        {
+            var plant = new BeePlannedPathPoint(new System.Numerics.Vector3(3.5f, 0.5f, 3.5f), IsIntermediate: false, IsSlowdown: false);
+            var bee = new RoamingBees.Particles.InternalBeeParticle(new System.Numerics.Vector3(0.5f, 0.2f, 0.9f), System.Numerics.Vector3.UnitZ, new[] { plant });
+            for (int i = 0; i < 3000; i++) bee.Step(0.02f, 0);
+            Assert.Null(bee.Target);
+        }
+
+        [Fact]
         public void NorneRexHivesKeepTheirBeesBesideRoamingBeesOnTheSameChannel()
         {
             SkepAmongPlants();
@@ -94,8 +122,10 @@ namespace Tests
 
             game.Climate.Rainfall = 0;
             RoamingConfig.Instance.BeeRoamingRadius = 2; // over the block's own radius, and short of every plant
+            float waited = Bees(game.Server.World).TimeSinceLastSpawn;
             game.Run(20);
             Assert.Empty(BeePackets());
+            Assert.InRange(Bees(game.Server.World).TimeSinceLastSpawn - waited, 19.5f, 20.5f); // the server's second-long ticks count whole
         }
 
         [Fact]

@@ -531,7 +531,7 @@ namespace NorneRex.Blocks
       // Check each slot using the pre-computed, rotated boxes
       for (int i = 0; i < 8; i++)
       {
-        if (RotateBox(slotBoxes[i], -rotY).Contains(hit.X, hit.Y, hit.Z))
+        if (RotateBox(slotBoxes[i], rotY).Contains(hit.X, hit.Y, hit.Z))
           return i;
       }
 

@@ -415,7 +415,7 @@ namespace hudclock.src.TimeDialog
 
         private EnumSeason getSesionAtPlayer(IGameCalendar calendar, IClientPlayer player)
         {
-            if (player == null)
+            if (player == null || calendar == null)
             {
                 // fallback to winter, because why not
                 return EnumSeason.Winter;

@@ -601,6 +601,11 @@ namespace NorneRex.BlockEntities
 
             // Unregister the beehive so scanning stops
             Api.GetThisModSystem()?.PlantPositionRegistry?.UnregisterBeehive(Pos);
+            if (Api.GetThisModSystem()?.PlantPositionRegistry is { } registry)
+            {
+                registry.CropEvent -= OnCropEvent;
+                registry.FlowerEvent -= OnFlowerEvent;
+            }
 
             // Clean up particles manager
             particlesManager?.Clear();
@@ -612,6 +617,11 @@ namespace NorneRex.BlockEntities
             base.OnBlockUnloaded();
             // Unregister the beehive so scanning stops
             Api.GetThisModSystem()?.PlantPositionRegistry?.UnregisterBeehive(Pos);
+            if (Api.GetThisModSystem()?.PlantPositionRegistry is { } registry)
+            {
+                registry.CropEvent -= OnCropEvent;
+                registry.FlowerEvent -= OnFlowerEvent;
+            }
 
             // Clean up particles manager
             particlesManager?.Clear();

@@ -60,7 +60,10 @@ public class HiveParticlesManager : IBeeSpawnPacketReceiver
             return;
         }
 
-        dt = Math.Min(0.5f, dt);
+        if (api.Side is EnumAppSide.Client)
+        {
+            dt = Math.Min(0.5f, dt);
+        }
 
         var wind = api.World.BlockAccessor.GetWindSpeedAt(hivePosition);
         windSpeed = (float)Math.Min(wind.Length(), 1);
@@ -255,6 +258,11 @@ public class HiveParticlesManager : IBeeSpawnPacketReceiver
             GetFrontDirection(),
             packet.Path.Select(x => x.ToPoint()).ToArray()
         ));
+
+        if (modSystem is not null)
+        {
+            modSystem.GlobalActiveBees++;
+        }
     }
 
     public void Clear()

@@ -29,7 +29,7 @@ public class InternalBeeParticle(
         : Vector3.Zero;
     public Vector3 AccelerationDirection { get; private set; } = Vector3.Zero;
     public float AccelerationMagnitude { get; private set; } = 0;
-    public BeePlannedPathPoint? Target => path.ElementAtOrDefault(currentTargetIndex);
+    public BeePlannedPathPoint? Target => currentTargetIndex < path.Length ? path[currentTargetIndex] : null;
     public Vector3? NextTarget { get; private set; } = null;
     public float TimeAtTarget { get; private set; } = 0;
     public float DesiredTimeAtTarget { get; } = 4;

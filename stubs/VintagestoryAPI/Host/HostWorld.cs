@@ -27,12 +27,14 @@ namespace Vintagestory.Host
         {
             this.host = host;
             this.api = api;
+            Calendar = host.Calendar;
         }
 
         public ICoreAPI Api => api;
         public EnumAppSide Side => api.Side;
         public IBlockAccessor BlockAccessor => this;
-        public IGameCalendar Calendar => host.Calendar;
+        /// <summary>The host's calendar; a test may take it away, as before a client has loaded the world.</summary>
+        public IGameCalendar Calendar { get; set; }
         public ILogger Logger => api.Logger;
         public Random Rand { get; set; } = new Random();
         public IList<Block> Blocks => BlockList;

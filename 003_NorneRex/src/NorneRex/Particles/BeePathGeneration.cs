@@ -83,7 +83,7 @@ public static class BeePathGeneration
         }
         var first_selection_box = plant_selection_boxes.First();
         float height = plant.drawnHeight / 32f;
-        var properties = block.GetAttributes(blockAccessor, block_pos)["sitHeight"];
+        var properties = block.GetAttributes(blockAccessor, world_pos)["sitHeight"];
         if (properties is not null)
         {
             float sitHeight = properties.AsFloat(1);
@@ -101,6 +101,7 @@ public static class BeePathGeneration
             {
                 break;
             }
+            var plantCenter = blockCenter;
             var (plantOffset, plantSize) = GetPlantOffsetAndSize(blockAccessor, blockCenter, hiveWorldPos);
             if (plantSize is not null && plantOffset is not null)
             {
@@ -108,7 +109,7 @@ public static class BeePathGeneration
             }
             if (TryPickPlantTarget(blockAccessor, hiveWorldPos, lastPosition, blockCenter, plantSize ?? new Vector3(1, 1, 1), out var target, out var waypoint, biasUpwards: true))
             {
-                used_plants.Add(blockCenter);
+                used_plants.Add(plantCenter);
                 if (waypoint is not null)
                 {
                     yield return new BeePlannedPathPoint(waypoint.Value, IsIntermediate: true, IsSlowdown: false);

@@ -21,6 +21,8 @@ public class PlantPositionRegistry : IDisposable
     private class BeehiveScanCursor
     {
         private int currentIndex;
+        // Positions already counted as checked by CountAndSkipBlocksBelowY, not counted again when the cursor passes them
+        private readonly HashSet<int> countedAhead = [];
 
         public BeehiveScanCursor(BlockPos hivePos, int radius)
         {
@@ -41,9 +43,10 @@ public class PlantPositionRegistry : IDisposable
         public void Advance()
         {
             var table = PlantPositionRegistry.offsetTables[Radius];
+            bool counted = countedAhead.Remove(currentIndex);
             currentIndex++;
             if (currentIndex >= table.Count) currentIndex = 0;
-            if (BlocksCheckedCount < table.Count) BlocksCheckedCount++;
+            if (!counted && BlocksCheckedCount < table.Count) BlocksCheckedCount++;
         }
 
         /// <summary>True when finishing a rescan (currentIndex wrapped to 0 after scanning all positions)</summary>
@@ -73,7 +76,7 @@ public class PlantPositionRegistry : IDisposable
                 if (wx == xz.X && wz == xz.Z && wy < floorY)
                 {
                     count++;
-                    if (BlocksCheckedCount < table.Count) BlocksCheckedCount++;
+                    if (BlocksCheckedCount < table.Count && countedAhead.Add(i)) BlocksCheckedCount++;
                 }
             }
         }

@@ -128,6 +128,10 @@ public class BlockEntityBehaviorRoamingBees(BlockEntity blockEntity) : BlockEnti
         }
 
         activeBees.Add(new InternalBeeParticle(GetEntrancePosition(), GetFrontDirection(), packet.Path.Select((x) => x.ToPoint()).ToArray()));
+        if (modSystem != null)
+        {
+            modSystem.GlobalActiveBees++;
+        }
     }
 
     public void Clear()
@@ -180,7 +184,10 @@ public class BlockEntityBehaviorRoamingBees(BlockEntity blockEntity) : BlockEnti
             return;
         }
 
-        dt = Math.Min(0.5f, dt); // Avoid issues when the client framerate drops below 2fps
+        if (Api.Side == EnumAppSide.Client)
+        {
+            dt = Math.Min(0.5f, dt); // Avoid issues when the client framerate drops below 2fps
+        }
 
         var windstrength = (float)Math.Min(Api.World.BlockAccessor.GetWindSpeedAt(Blockentity.Pos).Length(), 1.0);
         var climate = Api.World.BlockAccessor.GetClimateAt(Blockentity.Pos, EnumGetClimateMode.NowValues);

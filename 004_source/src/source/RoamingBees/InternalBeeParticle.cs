@@ -59,7 +59,7 @@ namespace RoamingBees.Particles
         public Vector3 Velocity { get; private set; }
         public Vector3 AccelerationDirection { get; private set; }
         public float AccelerationMagnitude { get; private set; }
-        public BeePlannedPathPoint? Target { get => path.ElementAtOrDefault(currentTargetIndex); }
+        public BeePlannedPathPoint? Target { get => currentTargetIndex < path.Length ? path[currentTargetIndex] : null; }
         public Vector3? NextTarget { get; private set; }
         public float TimeAtTarget { get; private set; }
         public float DesiredTimeAtTarget { get; }

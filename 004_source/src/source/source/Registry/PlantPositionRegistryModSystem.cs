@@ -319,6 +319,8 @@ public class PlantPositionRegistryModSystem : ModSystem
     private class BeehiveScanCursor(BlockPos hivePos, int radius)
     {
         private int currentIndex = 0;
+        // Positions already counted as checked by CountAndSkipBlocksBelowY, not counted again when the cursor passes them
+        private readonly HashSet<int> countedAhead = [];
 
         public BlockPos HivePos { get; } = hivePos;
         public int Radius { get; } = radius;
@@ -333,10 +335,11 @@ public class PlantPositionRegistryModSystem : ModSystem
         public void Advance()
         {
             var totalOffsets = offsetTables[Radius].Count;
+            var counted = countedAhead.Remove(currentIndex);
             currentIndex++;
             if (currentIndex >= totalOffsets)
                 currentIndex = 0; // End of this hive's scan, loop back to start
-            if (BlocksCheckedCount < totalOffsets)
+            if (!counted && BlocksCheckedCount < totalOffsets)
                 BlocksCheckedCount++;
         }
 
@@ -358,7 +361,7 @@ public class PlantPositionRegistryModSystem : ModSystem
                 if (checkX == xz.x && checkZ == xz.z && checkY < floorY)
                 {
                     skippedCount++;
-                    if (BlocksCheckedCount < table.Count)
+                    if (BlocksCheckedCount < table.Count && countedAhead.Add(i))
                         BlocksCheckedCount++;
                 }
             }

@@ -173,6 +173,7 @@ namespace galvolor.src.troughs
             tree.SetString("ReqCellar", ReqCellar);
             tree.SetInt("growthDays", growthDays);
             tree.SetString("soilTypeFinal", soilTypeFinal);
+            tree.SetString("soilType", soilType);
         }
         public override void FromTreeAttributes(ITreeAttribute tree, IWorldAccessor worldAccessForResolve)
         {
@@ -185,6 +186,7 @@ namespace galvolor.src.troughs
             ReqCellar = tree.GetString("ReqCellar");
             growthDays = tree.GetInt("growthDays");
             soilTypeFinal = tree.GetString("soilTypeFinal");
+            soilType = tree.GetString("soilType");
         }
         
         //--------------------
