@@ -140,11 +140,15 @@ namespace Tests
             Assert.Empty(game.DialogTexts(Clock));
             Assert.StartsWith("hudclock:textures/hud/room-large.png", Assert.Single(game.OpenDialog(Clock).SingleComposer.Drawn));
 
-            // the season alone, while the client has no calendar yet
-            ChangeSettings(game, settings => settings.GetSwitch("ToggleSeason").Toggle());
+            // the season and the date, while the client has no calendar yet
+            ChangeSettings(game, settings =>
+            {
+                settings.GetSwitch("ToggleSeason").Toggle();
+                settings.GetSwitch("ToggleDateEnabled").Toggle();
+            });
             game.Client.World.Calendar = null;
             game.Run(2.5);
-            Assert.Equal(new[] { "" }, game.DialogTexts(Clock));
+            Assert.Equal(new[] { "", "" }, game.DialogTexts(Clock));
         }
 
         [Theory]

@@ -285,6 +285,7 @@ namespace hudclock.src.TimeDialog
         {
             IGameCalendar calendar = capi.World.Calendar;
             string calendarDatTimeInfo = "";
+            if (calendar == null) return calendarDatTimeInfo;
             if (IsDateEnabled && IsTimeEnabled)
             {
                 int day = (int)(calendar.TotalDays % calendar.DaysPerMonth) + 1;
