@@ -271,19 +271,19 @@ namespace Tests
             var onSoil = new BlockPos(40, 1, 0);
             for (int x = -3; x <= 3; x++)
                 for (int z = -3; z <= 3; z++)
-                    for (int y = -1; y <= 0; y++) game.SetBlock("game:soil-low-none", onSoil.AddCopy(x, y - 1, z));
+                    for (int y = 1; y <= 2; y++) game.SetBlock("game:soil-low-none", onSoil.AddCopy(x, -y, z));
             game.SetBlock("game:flower-cornflower", onSoil.UpCopy(4));
             PlaceHive(onSoil, bees: false);
             var registry = (PlantPositionRegistry)typeof(NorneRexModSystem).GetProperty("PlantPositionRegistry", BindingFlags.NonPublic | BindingFlags.Instance)
                 .GetValue(game.Server.ModLoader.GetModSystem<NorneRexModSystem>());
             float progress = 0;
             int flowers = 0;
-            while (progress < 1)
+            for (int tick = 0; progress < 1 && tick < 1000; tick++)
             {
                 game.Run(0.02);
                 (flowers, _, progress, _) = registry.GetPlantCountsNearPosition(onSoil, 4);
             }
-            Assert.Equal(1, flowers);
+            Assert.Equal((1, 1f), (flowers, progress));
         }
 
         [Fact]

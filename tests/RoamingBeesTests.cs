@@ -69,12 +69,12 @@ namespace Tests
             var registry = game.Server.ModLoader.GetModSystem<PlantPositionRegistryModSystem>();
             float progress = 0;
             int flowers = 0;
-            while (progress < 1)
+            for (int tick = 0; progress < 1 && tick < 1000; tick++)
             {
                 game.Run(0.02);
                 (flowers, _, progress, _) = registry.GetPlantCountsNearPosition(skep, 8);
             }
-            Assert.Equal(1, flowers);
+            Assert.Equal((1, 1f), (flowers, progress));
         }
 
         [Fact]
