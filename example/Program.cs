@@ -3,8 +3,8 @@
 using Vintagestory.Host;
 
 string dataPath = Path.Combine(Path.GetTempPath(), "vsmods-example");
-using var host = GameHost.Start(dataPath, GameHost.ModFolder("001_SharedLib"), GameHost.ModFolder("002_src"), GameHost.ModFolder("003_NorneRex"),
-    GameHost.ModFolder("004_source"), GameHost.ModFolder("stubs/ConfigLib"));
+using var host = GameHost.Start(dataPath, GameHost.ModFolder("hudclock"), GameHost.ModFolder("galvolor"), GameHost.ModFolder("NorneRex"),
+    GameHost.ModFolder("RoamingBees"), GameHost.ModFolder("stubs/ConfigLib"));
 host.JoinPlayer();
 host.Run(5);
 

@@ -8,7 +8,7 @@ namespace Tests
 {
     public class GalvolorTests : IDisposable
     {
-        private readonly GameHost game = TestGame.Start("002_src");
+        private readonly GameHost game = TestGame.Start("galvolor");
         private readonly BlockPos stone = new BlockPos(10, 50, 10);
 
         public GalvolorTests()

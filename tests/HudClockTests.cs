@@ -26,7 +26,7 @@ namespace Tests
         /// <summary>Starts the game on the HUD clock (on this test's data folder); the player joins after setup.</summary>
         private GameHost Join(Action<GameHost> setup = null)
         {
-            var game = GameHost.Start(dataPath, GameHost.ModFolder("001_SharedLib"));
+            var game = GameHost.Start(dataPath, GameHost.ModFolder("hudclock"));
             games.Add(game);
             game.Calendar.TotalHours = 36 * 24 + 14.5; // 1. May, 14:30
             setup?.Invoke(game);

@@ -29,7 +29,7 @@ namespace Tests
             string data = Path.Combine(Path.GetTempPath(), "vsmods-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(data, "ModConfig"));
             if (config != null) File.WriteAllText(Path.Combine(data, "ModConfig", "NorneRex.json"), config);
-            game = GameHost.Start(data, GameHost.ModFolder("003_NorneRex"), GameHost.ModFolder("stubs/ConfigLib"));
+            game = GameHost.Start(data, GameHost.ModFolder("NorneRex"), GameHost.ModFolder("stubs/ConfigLib"));
             game.JoinPlayer();
         }
 

@@ -13,7 +13,7 @@ namespace Tests
 {
     public class RoamingBeesTests : IDisposable
     {
-        private readonly GameHost game = TestGame.Start("003_NorneRex", "004_source", "stubs/ConfigLib");
+        private readonly GameHost game = TestGame.Start("NorneRex", "RoamingBees", "stubs/ConfigLib");
         private readonly BlockPos skep = new BlockPos(0, 5, 0);
 
         public void Dispose() => game.Dispose();

@@ -91,7 +91,7 @@ namespace Vintagestory.Host
             return host;
         }
 
-        /// <summary>The build output of the mod in the repository folder (e.g. "002_src"): the nearest &lt;folder&gt;/bin/mod above the running program.</summary>
+        /// <summary>The build output of the mod in the repository folder (e.g. "galvolor"): the nearest &lt;folder&gt;/bin/mod above the running program.</summary>
         public static string ModFolder(string repositoryFolder)
         {
             for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
