@@ -40,7 +40,7 @@ public class NorneRexModSystem : ModSystem
         api.RegisterBlockClass("BlockReusableBeehive", typeof(BlockReusableBeehive));
         api.RegisterBlockEntityClass("BlockEntityReusableBeehive", typeof(BlockEntityReusableBeehive));
         
-        api.Network.RegisterChannel("bee particle spawns")
+        api.Network.RegisterChannel(HiveParticlesManager.NETWORK_CHANNEL_NAME)
             .RegisterMessageType<BeeSpawnPacket>();
         
         api.Network.RegisterChannel(CONFIG_CHANNEL_NAME)
@@ -96,7 +96,7 @@ public class NorneRexModSystem : ModSystem
         InitializeConfig(api);
         
         BeeSpawnPacketDistributor = new BeeSpawnPacketDistributor();
-        api.Network.GetChannel("bee particle spawns")
+        api.Network.GetChannel(HiveParticlesManager.NETWORK_CHANNEL_NAME)
             ?.SetMessageHandler<BeeSpawnPacket>(BeeSpawnPacketDistributor.HandleBeeParticleSpawn);
 
         api.Network.GetChannel(CONFIG_CHANNEL_NAME)
@@ -132,13 +132,13 @@ public class NorneRexModSystem : ModSystem
         try
         {
             string name = setting.GetType().GetProperty("InGui").GetGetMethod().Invoke(setting, null).ToString();
-            object tvalue = setting.GetType().GetProperty("Value").GetGetMethod().Invoke(setting, null);
-            object valueToken = tvalue.GetType().PropertyGetter("Token").Invoke(tvalue, null);
+            object jsonValue = setting.GetType().GetProperty("Value").GetGetMethod().Invoke(setting, null);
+            object valueToken = jsonValue.GetType().PropertyGetter("Token").Invoke(jsonValue, null);
             var value = valueToken.GetType().PropertyGetter("Value").Invoke(valueToken, null);
 
             var prop = Config.Instance.GetType().PropertySetter(name);
-            Type parameter_type = prop.GetParameters()[0].ParameterType;
-            value = Convert.ChangeType(value, parameter_type);
+            Type parameterType = prop.GetParameters()[0].ParameterType;
+            value = Convert.ChangeType(value, parameterType);
 
             prop.Invoke(Config.Instance, new object[] { value });
 
