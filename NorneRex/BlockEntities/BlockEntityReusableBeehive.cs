@@ -108,7 +108,7 @@ namespace NorneRex.BlockEntities
             int particleTickInterval = 20;
             if (api.Side == EnumAppSide.Server)
             {
-                particleTickInterval *= 50;
+                particleTickInterval *= HiveParticlesManager.SERVER_TICK_FREQUENCY_DECREASE;
             }
             RegisterGameTickListener(OnParticleTick, particleTickInterval);
 
@@ -201,13 +201,13 @@ namespace NorneRex.BlockEntities
             if (system == null) return;
 
             // Get counts from registry
-            var (flowerCount, cropCount, scanningProgress, yieldProgress) = system.PlantPositionRegistry.GetPlantCountsNearPosition(Pos, radius);
+            var (flowerCount, cropCount, scanningProgress, rescanProgress) = system.PlantPositionRegistry.GetPlantCountsNearPosition(Pos, radius);
 
             if (Api.Side.IsServer())
             {
                 // Update progress tracking on the server
                 this.scanningProgress = scanningProgress;
-                this.rescanningProgress = yieldProgress;
+                this.rescanningProgress = rescanProgress;
             }
 
             if ((!wasFullyScanned || !wasFullyScanned /* Disabled updating when fully scanned initially to stabilize count in case chunks get unloaded before all blocks scanned*/ || scanningProgress >= 1f))
@@ -254,7 +254,7 @@ namespace NorneRex.BlockEntities
                     daysElapsed = (totalHours - lastUpdateTotalHours) / hoursPerDay;
                     lastUpdateTotalHours = totalHours;
                 }
-                var totalDaysDate = lastUpdateTotalHours / Api.World.Calendar.HoursPerDay;
+                var totalDaysDate = lastUpdateTotalHours / hoursPerDay;
                 var stats = CalculateStats(totalDaysDate);
                 UpdateBeePopulation(daysElapsed, stats);
                 UpdateHoneyProduction(daysElapsed, stats);
@@ -519,15 +519,15 @@ namespace NorneRex.BlockEntities
             // Calculate for current radius
             var halfBlockOffset = new Vector3(0.5f, 0.5f, 0.5f);
 
-            var registry = Api.GetThisModSystem();
-            if (registry == null) return [];
+            var modSystem = Api.GetThisModSystem();
+            if (modSystem == null) return [];
 
-            var (flowerPositions, cropPositions, _, _) = registry.PlantPositionRegistry.GetPlantsNearPosition(Pos, radius);
-            foreach (var flower in flowerPositions.Concat(cropPositions))
+            var (flowerPositions, cropPositions, _, _) = modSystem.PlantPositionRegistry.GetPlantsNearPosition(Pos, radius);
+            foreach (var plant in flowerPositions.Concat(cropPositions))
             {
-                float relativeX = flower.X - Pos.X + halfBlockOffset.X;
-                float relativeY = flower.Y - Pos.Y + halfBlockOffset.Y;
-                float relativeZ = flower.Z - Pos.Z + halfBlockOffset.Z;
+                float relativeX = plant.X - Pos.X + halfBlockOffset.X;
+                float relativeY = plant.Y - Pos.Y + halfBlockOffset.Y;
+                float relativeZ = plant.Z - Pos.Z + halfBlockOffset.Z;
                 positions.Add(new Vector3(relativeX, relativeY, relativeZ));
             }
             return [.. positions];
