@@ -80,7 +80,7 @@ public static class BeehiveInfoStringBuilder
 
         if (verbosity == 1)
         {
-            double percentage = (double)beehive.BeePopulation / config.MaxBeePopulation;
+            double percentage = beehive.BeePopulation / config.MaxBeePopulation;
             string langCode;
             if (percentage <= 0) langCode = "nornerex:beehive-info-population-none";
             else if (percentage <= 0.25) langCode = "nornerex:beehive-info-population-low";
@@ -285,7 +285,7 @@ public static class BeehiveInfoStringBuilder
                 }));
         }
 
-        if (stats.Components.IsGreenhouse && Config.Instance.GreenhouseAffectsBeehive)
+        if (stats.Components.IsGreenhouse && config.GreenhouseAffectsBeehive)
         {
             builder.AppendLine(Lang.Get("game:greenhousetempbonus"));
         }
@@ -300,16 +300,16 @@ public static class BeehiveInfoStringBuilder
         }
 
         var config = Config.Instance;
-        double populationPercent = beehive.BeePopulation / config.MaxBeePopulation;
+        double populationShare = beehive.BeePopulation / config.MaxBeePopulation;
         int filledFrames = stats.Components.FilledFramesCount;
         int emptyFrames = stats.Components.EmptyFrames;
 
-        if (filledFrames > 0 && populationPercent > 0 && populationPercent <= 0.8)
+        if (filledFrames > 0 && populationShare > 0 && populationShare <= BeehiveStats.BOOST_MAX_POPULATION_SHARE)
         {
             builder.AppendLine(Lang.Get("nornerex:beehive-info-frames-boosting"));
         }
 
-        if (emptyFrames > 0 && populationPercent > 0 && populationPercent <= 0.6)
+        if (emptyFrames > 0 && populationShare > 0 && populationShare <= BeehiveStats.SACRIFICE_MAX_POPULATION_SHARE)
         {
             builder.AppendLine(Lang.Get("nornerex:beehive-info-frames-sacrificing"));
         }
