@@ -59,8 +59,8 @@ public static class BeePathGeneration
 
     static Vector3 AdjustCenter(Vector3 blockCenter, Vector2 plantOffset, Vector3 plantSize)
     {
-        var plant_block_center = new Vector3((int)Math.Floor(blockCenter.X), (int)Math.Floor(blockCenter.Y), (int)Math.Floor(blockCenter.Z));
-        return new Vector3(plant_block_center.X + plantOffset.X, plant_block_center.Y + (plantSize.Y * 0.5f), plant_block_center.Z + plantOffset.Y);
+        var plant_block_origin = new Vector3((int)Math.Floor(blockCenter.X), (int)Math.Floor(blockCenter.Y), (int)Math.Floor(blockCenter.Z));
+        return new Vector3(plant_block_origin.X + plantOffset.X, plant_block_origin.Y + (plantSize.Y * 0.5f), plant_block_origin.Z + plantOffset.Y);
     }
 
     static (Vector2? offset, Vector3? size) GetPlantOffsetAndSize(IBlockAccessor blockAccessor, Vector3 blockCenter, BlockPos hiveWorldPos)
@@ -83,10 +83,10 @@ public static class BeePathGeneration
         }
         var first_selection_box = plant_selection_boxes.First();
         float height = plant.drawnHeight / 32f;
-        var properties = block.GetAttributes(blockAccessor, world_pos)["sitHeight"];
-        if (properties is not null)
+        var sitHeightAttribute = block.GetAttributes(blockAccessor, world_pos)["sitHeight"];
+        if (sitHeightAttribute is not null)
         {
-            float sitHeight = properties.AsFloat(1);
+            float sitHeight = sitHeightAttribute.AsFloat(1);
             height *= sitHeight;
         }
         return (new Vector2((float)first_selection_box.Center.X, (float)first_selection_box.Center.Z), new Vector3(first_selection_box.Width, height, first_selection_box.Length));
@@ -240,11 +240,11 @@ public static class BeePathGeneration
         waypoint = Vector3.Zero;
         foreach (var offset in offsets)
         {
-            var cand = basePos + offset;
-            var ap = GetOuterEdgePosition(basePos, offset);
-            if (HasLineOfSight(blockAccessor, hiveWorldPos, from, cand) && HasLineOfSight(blockAccessor, hiveWorldPos, cand, to))
+            var candidate = basePos + offset;
+            var outerEdgePosition = GetOuterEdgePosition(basePos, offset);
+            if (HasLineOfSight(blockAccessor, hiveWorldPos, from, candidate) && HasLineOfSight(blockAccessor, hiveWorldPos, candidate, to))
             {
-                waypoint = ap;
+                waypoint = outerEdgePosition;
                 return true;
             }
         }
@@ -275,15 +275,14 @@ public static class BeePathGeneration
     static IEnumerable<Vector3> GetReturnPath(IBlockAccessor blockAccessor, BlockPos hiveWorldPos, Vector3 lastPosition, Vector3 beehiveEntrancePosition, Vector3 frontDirection)
     {
         var frontOfEntrance = GetFrontOfEntrance(beehiveEntrancePosition, frontDirection);
-        var targetPos = frontOfEntrance;
-        if (HasLineOfSight(blockAccessor, hiveWorldPos, lastPosition, targetPos))
+        if (HasLineOfSight(blockAccessor, hiveWorldPos, lastPosition, frontOfEntrance))
         {
-            yield return targetPos;
+            yield return frontOfEntrance;
         }
-        else if (TryFindWaypoint(blockAccessor, hiveWorldPos, lastPosition, targetPos, out var waypoint))
+        else if (TryFindWaypoint(blockAccessor, hiveWorldPos, lastPosition, frontOfEntrance, out var waypoint))
         {
             yield return waypoint;
-            yield return targetPos;
+            yield return frontOfEntrance;
         }
         else
         {
