@@ -182,7 +182,7 @@ public class HiveParticlesManager : IBeeSpawnPacketReceiver
         var sunAltitudeCooldownPenalty = sunFactor * config.MaxSunAltitudeCooldownPenalty;
 
         // Rainfall factor 0 (dry, fast spawning) -> 1 (wet up to the spawn stop threshold, slow spawning).
-        var rainCooldownPenalty = (rainfall / config.RainfallSpawnStopThreshold) * config.MaxRainfallCooldownPenalty + sunAltitudeCooldownPenalty;
+        var cooldownPenalty = (rainfall / config.RainfallSpawnStopThreshold) * config.MaxRainfallCooldownPenalty + sunAltitudeCooldownPenalty;
 
         var temperatureRange = config.MaxTemperatureParticleSpawn - config.MinTemperatureParticleSpawn;
         var temperatureChanceFactor = (float)Math.Clamp(
@@ -197,7 +197,7 @@ public class HiveParticlesManager : IBeeSpawnPacketReceiver
         {
             // Waits longer after a missed roll because low temperature, low sun, or wet conditions slow down bee activity.
             var jitter = random.NextDouble() * 2.0;
-            TimeSinceLastSpawn = -(float)(random.NextDouble() * rainCooldownPenalty + jitter);
+            TimeSinceLastSpawn = -(float)(random.NextDouble() * cooldownPenalty + jitter);
             return;
         }
 

@@ -178,8 +178,8 @@ public class InternalBeeParticle(
     private void SetAccelerationTowardsTarget()
     {
         var distanceToBeehive = Vector3.Distance(BeehiveEntrancePosition, Position);
-        var goingBackToBeehive = totalDt > 1f || distanceToBeehive > 0.1f;
-        if (!Target.HasValue || (!goingBackToBeehive && totalDt <= 1f))
+        var hasLeftBeehive = totalDt > 1f || distanceToBeehive > 0.1f;
+        if (!Target.HasValue || (!hasLeftBeehive && totalDt <= 1f))
         {
             return;
         }
