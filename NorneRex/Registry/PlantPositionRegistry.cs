@@ -64,7 +64,6 @@ public class PlantPositionRegistry : IDisposable
         public void CountAndSkipBlocksBelowY(int floorY, (int X, int Z) xz, Dictionary<int, ScanOffsetTable> tables)
         {
             var table = tables[Radius];
-            int count = 0;
 
             for (int i = currentIndex + 1; i < table.Count; i++)
             {
@@ -75,7 +74,6 @@ public class PlantPositionRegistry : IDisposable
 
                 if (wx == xz.X && wz == xz.Z && wy < floorY)
                 {
-                    count++;
                     if (BlocksCheckedCount < table.Count && countedAhead.Add(i)) BlocksCheckedCount++;
                 }
             }
@@ -401,7 +399,7 @@ public class PlantPositionRegistry : IDisposable
 
             // Post-process: if this is a soil block with a soil block below, cache this position
             // as the floor and skip all positions below in the same column.
-            if (block is BlockSoil soilBlock)
+            if (block is BlockSoil)
             {
                 var below = accessor.GetBlock(plantPos.DownCopy(1));
                 if (below is BlockSoil)
@@ -436,9 +434,8 @@ public class PlantPositionRegistry : IDisposable
             else
             {
                 // Block is neither crop nor flower → remove from both registries
-                var plantStructPos = new StructVec3i(plantPos.X, plantPos.Y, plantPos.Z);
-                flowerPositions.Remove(plantStructPos);
-                cropPositions.Remove(plantStructPos);
+                flowerPositions.Remove(structPos);
+                cropPositions.Remove(structPos);
             }
         }
 
