@@ -268,10 +268,10 @@ namespace NorneRex.Blocks
       }
 
       // Slot hover - show frame-specific interaction
-      var frameOnly = new ItemStack(world.GetBlock(beehiveFrameEmptyAsset), 1);
+      var emptyFrame = new ItemStack(world.GetBlock(beehiveFrameEmptyAsset), 1);
       var frameFilled = new ItemStack(world.GetBlock(beehiveFrameFilledAsset), 1);
       var frameFilledFeed = new ItemStack(world.GetBlock(beehiveFrameFilledFeedAsset), 1);
-      int frameOnlyCount = be.Inventory.Count(IsEmptyFrameSlot);
+      int emptyFrameCount = be.Inventory.Count(IsEmptyFrameSlot);
       int filledCount = be.Inventory.Count(x => IsFilledFrame(x.Itemstack));
 
       var wis = new List<WorldInteraction>();
@@ -282,7 +282,7 @@ namespace NorneRex.Blocks
         {
           ActionLangCode = "blockhelp-groundstorage-add",
           MouseButton = EnumMouseButton.Right,
-          Itemstacks = new[] { frameOnly, frameFilled, frameFilledFeed }
+          Itemstacks = new[] { emptyFrame, frameFilled, frameFilledFeed }
         });
       }
       else if (be.Inventory[slot].Itemstack?.Block?.Code == beehiveFrameEmptyAsset || IsFilledFrame(be.Inventory[slot].Itemstack?.Block?.Code))
@@ -295,7 +295,7 @@ namespace NorneRex.Blocks
       }
 
       // Only show remove all when there are removable items
-      if (frameOnlyCount > 0 || filledCount > 0)
+      if (emptyFrameCount > 0 || filledCount > 0)
       {
         wis.Add(new WorldInteraction()
         {
@@ -524,14 +524,12 @@ namespace NorneRex.Blocks
     {
       if (!be.IsOpen) return -1;
 
-      Vec3d hit = hitPosition;
-
       float rotY = GetRotationY();
 
       // Check each slot using the pre-computed, rotated boxes
       for (int i = 0; i < 8; i++)
       {
-        if (RotateBox(slotBoxes[i], rotY).Contains(hit.X, hit.Y, hit.Z))
+        if (RotateBox(slotBoxes[i], rotY).Contains(hitPosition.X, hitPosition.Y, hitPosition.Z))
           return i;
       }
 
