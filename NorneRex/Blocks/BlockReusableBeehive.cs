@@ -174,7 +174,7 @@ namespace NorneRex.Blocks
       ItemStack stack = inSlot.Itemstack;
       if (stack?.Attributes?.HasAttribute("beehiveData") != true) return;
 
-      ITreeAttribute data = inSlot.Itemstack.Attributes["beehiveData"] as ITreeAttribute;
+      ITreeAttribute data = stack.Attributes["beehiveData"] as ITreeAttribute;
       if (data == null) return;
 
       double pop = data.GetDouble("beePopulation");
