@@ -196,11 +196,10 @@ namespace hudclock.src.TimeDialog
                 elementBounds.Add(ElementBounds.Fixed(offsetWidth, GetNextElementOffsetY(), width, elementHeight));
             }
             int imageHeight = CalculateImageHeight(elementBounds.Count);
-            elementBounds.Add(ElementBounds.Fixed(offsetWidth + width - 100, 0, 100, (double)imageHeight));
+            elementBounds.Add(ElementBounds.Fixed(offsetWidth + width - 100, 0, 100, imageHeight));
 
             bgBounds = ElementBounds.Fill;
-            ElementBounds element = bgBounds;
-            element.BothSizing = ElementSizing.FitToChildren;
+            bgBounds.BothSizing = ElementSizing.FitToChildren;
             bgBounds.WithChildren(elementBounds.ToArray());
             bgBounds.WithFixedPadding(0);
             bgBounds.WithFixedMargin(0.0);
@@ -341,13 +340,13 @@ namespace hudclock.src.TimeDialog
             // if only the Season is enabled
             if (IsSeasonEnabled && !IsTemperatureEnabled)
             {
-                season = getSesionAtPlayer(calendar, capi.World.Player);
+                season = getSeasonAtPlayer(calendar, capi.World.Player);
                 localBuilder.AppendFormat("{0}", calendar == null ? "" : getSeasonString(season));
             }
             // if the season and the temperature are enabled
             else if (IsSeasonEnabled && IsTemperatureEnabled)
             {
-                season = getSesionAtPlayer(calendar, capi.World.Player);
+                season = getSeasonAtPlayer(calendar, capi.World.Player);
                 localBuilder.AppendFormat("{0}, {1}", calendar == null ? "" : getSeasonString(season), getTemperature(capi.World.Player));
             }
             // if only the temperature is enabled
@@ -369,7 +368,7 @@ namespace hudclock.src.TimeDialog
             double windSpeed = weatherSystemBase.WeatherDataSlowAccess.GetWindSpeed(pos);
             if(WindDisplayState == DialogDisplayStates.WindDisplayState.PERCENT)
             {
-                return Lang.Get(UiResources.CAPTION_WIND_SPEED_PREFIX, string.Format(Math.Round(windSpeed * 100, 0).ToString() + "%"));
+                return Lang.Get(UiResources.CAPTION_WIND_SPEED_PREFIX, Math.Round(windSpeed * 100, 0).ToString() + "%");
             }
             return Lang.Get(UiResources.CAPTION_WIND_SPEED_PREFIX, Lang.Get(string.Format(UiResources.CAPTION_WIND_SPEED, BeaufortScalaWind.getWindValue(windSpeed))));
         }
@@ -414,7 +413,7 @@ namespace hudclock.src.TimeDialog
             return temperature *9/5f+32;
         }
 
-        private EnumSeason getSesionAtPlayer(IGameCalendar calendar, IClientPlayer player)
+        private EnumSeason getSeasonAtPlayer(IGameCalendar calendar, IClientPlayer player)
         {
             if (player == null || calendar == null)
             {
@@ -429,11 +428,11 @@ namespace hudclock.src.TimeDialog
             int variance = 0;
 
             EnumSeason season = EnumSeason.Winter;
-            BlockPos pos = new BlockPos(posX - variance, posY - variance, posZ - variance, dimension);
-            BlockPos pos2 = new BlockPos(posX + variance, posY + variance, posZ + variance, dimension);
+            BlockPos minPos = new BlockPos(posX - variance, posY - variance, posZ - variance, dimension);
+            BlockPos maxPos = new BlockPos(posX + variance, posY + variance, posZ + variance, dimension);
             
             // read the season of the block at the player's position
-            capi.World.BlockAccessor.SearchBlocks(pos, pos2, (Block block, BlockPos blockPos) =>
+            capi.World.BlockAccessor.SearchBlocks(minPos, maxPos, (Block block, BlockPos blockPos) =>
             {
                 if (block != null)
                 {

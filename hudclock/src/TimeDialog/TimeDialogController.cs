@@ -100,7 +100,7 @@ namespace hudclock.src.TimeDialog
         {
             KeyBindSave keyBindSave = LoadOrCreateKeyBinding(clientAPI, fileName, HUDClockMod.MOD_ID);
             clientAPI.Input.RegisterHotKey(dialog.ToggleKeyCombinationCode, Lang.Get(UiResources.KEYBIND_TIME_DIALOG_TITLE), (GlKeys)keyBindSave.KeyCode, HotkeyType.CharacterControls, keyBindSave.UseAlt, keyBindSave.UseCtrl, keyBindSave.UseShift);
-            clientAPI.Input.SetHotKeyHandler(dialog.ToggleKeyCombinationCode, new ActionConsumable<KeyCombination>(dialog.ToggleVisible));
+            clientAPI.Input.SetHotKeyHandler(dialog.ToggleKeyCombinationCode, dialog.ToggleVisible);
         }
 
         private void OnLeaveWorld()
