@@ -48,8 +48,8 @@ namespace hudclock.src.ui
                 capi.Logger.Debug("Show claim info");
                 RequestClaimInfoOfPlayerPosition(0);
 
-                claimInfoTickListenerId = capi.Event.RegisterGameTickListener(new Action<float>(RequestClaimInfoOfPlayerPosition), 3000);
-                composerTickListenerId = capi.Event.RegisterGameTickListener(new Action<float>(CheckComposer), 100);
+                claimInfoTickListenerId = capi.Event.RegisterGameTickListener(RequestClaimInfoOfPlayerPosition, 3000);
+                composerTickListenerId = capi.Event.RegisterGameTickListener(CheckComposer, 100);
             }
             else
             {
@@ -130,7 +130,7 @@ namespace hudclock.src.ui
             return false;
         }
 
-        private void CheckComposer(float t1)
+        private void CheckComposer(float dt)
         {
             if (IsOpened())
             {

@@ -64,7 +64,7 @@ internal class ModSettingsDialog : GuiDialog
       CairoFont.WhiteSmallText(), hudDisplayStatesLabelBounds = hudDisplayStatesLabelBounds.BelowCopy());
     
     
-    guiComposer.AddSwitch(this.OnClockDialogLabelsEnabled, hudDisplayStatesSelectionBounds = hudDisplayStatesSelectionBounds.FlatCopy(), "ToggleSeason", 30, 4);
+    guiComposer.AddSwitch(this.OnToggleSeason, hudDisplayStatesSelectionBounds = hudDisplayStatesSelectionBounds.FlatCopy(), "ToggleSeason", 30, 4);
     guiComposer.AddSwitch(this.OnToggleTemperature, hudDisplayStatesSelectionBounds = hudDisplayStatesSelectionBounds.BelowCopy(0, 10), "ToggleTemperature", 30, 4);
     guiComposer.AddSwitch(this.OnToggleFahrenheit, hudDisplayStatesSelectionBounds = hudDisplayStatesSelectionBounds.BelowCopy(0, 10), "ToggleFahrenheit", 30, 4);
     guiComposer.AddSwitch(this.OnToggleDate, hudDisplayStatesSelectionBounds = hudDisplayStatesSelectionBounds.BelowCopy(0, 10),
@@ -95,8 +95,8 @@ internal class ModSettingsDialog : GuiDialog
     guiComposer.AddDropDown(GetTimeDisplayStates(), GetTimeDialogStatesLocales(), 0, this.OnTimeDisplayStateChanged,
                             timeStateBounds, "ToggleTimeDisplayState");
 
-    ElementBounds seconds = timeStateBounds.BelowCopy(0, 10);
-    guiComposer.AddSwitch(this.OnToggleShowRealtime, seconds, "ToggleShowRealtime", 30, 4);
+    ElementBounds realtimeBounds = timeStateBounds.BelowCopy(0, 10);
+    guiComposer.AddSwitch(this.OnToggleShowRealtime, realtimeBounds, "ToggleShowRealtime", 30, 4);
     
     guiComposer.AddStaticText(
       Lang.Get(UiResources.CAPTION_SETTINGS_DIALOG_TEMP_STORM),
@@ -122,7 +122,7 @@ internal class ModSettingsDialog : GuiDialog
     infoDisplayStatesSelectionBounds.WithChild(riftStateBounds);
     infoDisplayStatesSelectionBounds.WithChild(hudStateBounds);
     infoDisplayStatesSelectionBounds.WithChild(timeStateBounds);
-    infoDisplayStatesSelectionBounds.WithChild(seconds);
+    infoDisplayStatesSelectionBounds.WithChild(realtimeBounds);
 
     bgBounds.BothSizing = ElementSizing.FitToChildren;
     bgBounds.WithChildren(hudDisplayStatesLabelBounds,
@@ -250,7 +250,7 @@ internal class ModSettingsDialog : GuiDialog
 
   }
 
-  private void OnClockDialogLabelsEnabled(bool value)
+  private void OnToggleSeason(bool value)
   {
     controller.ModSettings.IsSeasonEnabled = value;
   }
