@@ -39,9 +39,9 @@ internal class HUDClockMod : ModSystem
         {
             this.settingsController = new ClockModSettingsController(clientApi!);
 
-            var tdc = new TimeDialogController(clientApi!, clientApi!.IsSinglePlayer, settingsController);
+            _ = new TimeDialogController(clientApi!, clientApi!.IsSinglePlayer, settingsController);
 
-            var sdc = new StormDialogController(clientApi!, settingsController);
+            _ = new StormDialogController(clientApi!, settingsController);
 
             _ = new ClaimDialogController(clientApi!, settingsController);
         }

@@ -32,9 +32,9 @@ namespace hudclock.src.TemporalStorm {
             get;
         }
 
-        public StormDialogController(ICoreClientAPI clientApi, ClockModSettingsController settings) {
+        public StormDialogController(ICoreClientAPI clientApi, ClockModSettingsController settingsController) {
             this.clientApi = clientApi;
-            SettingsController = settings;
+            SettingsController = settingsController;
 
             temporalSystem = clientApi.ModLoader.GetModSystem<SystemTemporalStability>();
 
@@ -75,11 +75,11 @@ namespace hudclock.src.TemporalStorm {
             if(StormData.StormEnabled) {
                 var data = typeof(SystemTemporalStability).GetField("data", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(temporalSystem);
 
-                dynamic ddata = data.ToDynamic();
+                dynamic dynamicData = data.ToDynamic();
 
-                double nextStormTotalDays = (double)ddata.nextStormTotalDays;
+                double nextStormTotalDays = (double)dynamicData.nextStormTotalDays;
 
-                StormData.NowActive = (bool)ddata.nowStormActive;
+                StormData.NowActive = (bool)dynamicData.nowStormActive;
                 StormData.DaysLeft = nextStormTotalDays - clientApi.World.Calendar.TotalDays;
             }
            

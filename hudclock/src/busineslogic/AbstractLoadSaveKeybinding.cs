@@ -7,11 +7,11 @@ namespace hudclock.src.busineslogic {
 
         protected abstract KeyBindSave DefaultKeyBinding();
 
-        protected void AssignBinding(KeyBindSave keyBindSaveTimedialog, int keyCode, bool useAlt, bool useCtrl, bool useShift) {
-            keyBindSaveTimedialog.KeyCode = keyCode;
-            keyBindSaveTimedialog.UseAlt = useAlt;
-            keyBindSaveTimedialog.UseCtrl = useCtrl;
-            keyBindSaveTimedialog.UseShift = useShift;
+        protected void AssignBinding(KeyBindSave keyBindSave, int keyCode, bool useAlt, bool useCtrl, bool useShift) {
+            keyBindSave.KeyCode = keyCode;
+            keyBindSave.UseAlt = useAlt;
+            keyBindSave.UseCtrl = useCtrl;
+            keyBindSave.UseShift = useShift;
         }
 
         protected KeyBindSave LoadOrCreateKeyBinding(ICoreClientAPI clientApi, string fileName, string modId) {
