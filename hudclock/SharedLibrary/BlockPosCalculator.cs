@@ -33,10 +33,8 @@ namespace SharedLibrary
         public static bool GetBlocksAvailableHorizontal(int fields, int rows, BlockFacing facing, BlockPos selectedPos, IWorldAccessor world)
         {
             var available = true;
-            var p = selectedPos;
-
-            p = GetLeftToRightPositionHorizontal(fields - 1, rows - 1, facing, selectedPos);
-            world.BlockAccessor.WalkBlocks(selectedPos, p, (block, x, y, z) =>
+            var endPos = GetLeftToRightPositionHorizontal(fields - 1, rows - 1, facing, selectedPos);
+            world.BlockAccessor.WalkBlocks(selectedPos, endPos, (block, x, y, z) =>
             {
                 if (block.Id != 0)
                 {

@@ -22,12 +22,11 @@ namespace SharedLibrary
         {
           
             var path = Path.Combine(GamePaths.DataPath, "ModData", GetWorldId(api), filename);
-            var contents = content.ToArray();
 
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             using (StreamWriter sw = new StreamWriter(path))
             {
-                foreach (var line in contents)
+                foreach (var line in content)
                 {
                     sw.WriteLine(line);
                 }

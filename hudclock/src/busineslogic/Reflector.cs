@@ -30,10 +30,10 @@ namespace hudclock.src.busineslogic {
             foreach (PropertyDescriptor property in TypeDescriptor.GetProperties(value.GetType()))
                 expando.Add(property.Name, property.GetValue(value));
 
-            var infos = value.GetType().GetFields();
+            var fields = value.GetType().GetFields();
 
-            foreach (var item in infos) {
-                expando.Add(item.Name, item.GetValue(value));
+            foreach (var field in fields) {
+                expando.Add(field.Name, field.GetValue(value));
             }
 
             return expando as ExpandoObject;
