@@ -231,33 +231,33 @@ namespace hudclock.src.TimeDialog
                 return;
             }
 
-            GuiComposerHelpers.AddStaticCustomDraw(GuiComposerHelpers.AddShadedDialogBG(SingleComposer, bgBounds , false, 0d, 0.75f), elementBounds[elementBounds.Count - 1], OnDraw);
+            SingleComposer.AddShadedDialogBG(bgBounds , false, 0d, 0.75f).AddStaticCustomDraw(elementBounds[elementBounds.Count - 1], OnDraw);
             if (IsSeasonEnabled || IsTemperatureEnabled)
             {
-                GuiComposerHelpers.AddStaticText(this.SingleComposer, GetSeasonAndTemperatureText(), CairoFont.WhiteDetailText(), elementBounds[index++]);
+                this.SingleComposer.AddStaticText(GetSeasonAndTemperatureText(), CairoFont.WhiteDetailText(), elementBounds[index++]);
             }
 
             if (IsDateEnabled || IsTimeEnabled)
             {
-                GuiComposerHelpers.AddStaticText(this.SingleComposer, GetCalendarDateTime(), CairoFont.WhiteDetailText(), elementBounds[index++]);
+                this.SingleComposer.AddStaticText(GetCalendarDateTime(), CairoFont.WhiteDetailText(), elementBounds[index++]);
             }
                 
             if((IsDateEnabled || IsTimeEnabled) && IsRealtimeEnabled)
             {
-                GuiComposerHelpers.AddStaticText(this.SingleComposer, GetRealtime(), CairoFont.WhiteDetailText(), elementBounds[index++]);
+                this.SingleComposer.AddStaticText(GetRealtime(), CairoFont.WhiteDetailText(), elementBounds[index++]);
             }
             if (WindDisplayState != DialogDisplayStates.WindDisplayState.NEVER)
             {
-                GuiComposerHelpers.AddStaticText(this.SingleComposer, getWindSpeed(), CairoFont.WhiteDetailText(), elementBounds[index++]);
+                this.SingleComposer.AddStaticText(getWindSpeed(), CairoFont.WhiteDetailText(), elementBounds[index++]);
             }
                 
             if(IsRiftDisplayEnabled && RiftCodeAnswer != null)
             {
-                GuiComposerHelpers.AddStaticText(this.SingleComposer, Lang.Get("Rift activity: {0}", Lang.Get("rift-activity-"+RiftCodeAnswer())), CairoFont.WhiteDetailText(), elementBounds[index++]);
+                this.SingleComposer.AddStaticText(Lang.Get("Rift activity: {0}", Lang.Get("rift-activity-"+RiftCodeAnswer())), CairoFont.WhiteDetailText(), elementBounds[index++]);
             }
 
             if (IsOnlinePlayersDisplayEnabled && IsMultiplayer) {
-                GuiComposerHelpers.AddStaticText(this.SingleComposer, Lang.Get(UiResources.CAPTION_ONLINE_PLAYERS, OnlinePlayers), CairoFont.WhiteDetailText(), elementBounds[index++]);
+                this.SingleComposer.AddStaticText(Lang.Get(UiResources.CAPTION_ONLINE_PLAYERS, OnlinePlayers), CairoFont.WhiteDetailText(), elementBounds[index++]);
             }
 
             if (IsRoomIndicatorEnabled && IsPlayerInRoom != null && GetRoomIcon != null)
@@ -266,7 +266,7 @@ namespace hudclock.src.TimeDialog
                 roomIcon = GetRoomIcon();
                 if (isPlayerInRoom && roomIcon != null)
                 {
-                    GuiComposerHelpers.AddStaticCustomDraw(this.SingleComposer, ElementBounds.FixedOffseted(EnumDialogArea.RightBottom, 0d, 0d, 32d,32d), OnDrawRoomIndicator);
+                    this.SingleComposer.AddStaticCustomDraw(ElementBounds.FixedOffseted(EnumDialogArea.RightBottom, 0d, 0d, 32d,32d), OnDrawRoomIndicator);
                 }
             }
             if (alreadyComposed)
