@@ -212,7 +212,7 @@ public class BlockEntityBehaviorRoamingBees(BlockEntity blockEntity) : BlockEnti
             {
                 for (int j = 0; j < SERVER_TICK_FREQUENCY_DECREASE; j++)
                 {
-                    bee.Step(dt / 50, windstrength);
+                    bee.Step(dt / SERVER_TICK_FREQUENCY_DECREASE, windstrength);
                 }
             }
 
@@ -267,8 +267,7 @@ public class BlockEntityBehaviorRoamingBees(BlockEntity blockEntity) : BlockEnti
             return;
         }
 
-        int targetBees = targetParticleCount;
-        if (activeBees.Count >= targetBees)
+        if (activeBees.Count >= targetParticleCount)
         {
             return;
         }
@@ -351,8 +350,8 @@ public class BlockEntityBehaviorRoamingBees(BlockEntity blockEntity) : BlockEnti
         {
             return [];
         }
-        var (plantPositions, flowerPositions, lowestGroundDistance, lowestFlowerGroundDistance) = registry.GetPlantsNearPosition(Blockentity.Pos, radius);
-        foreach (var blockPos in plantPositions.Concat(flowerPositions))
+        var (flowerPositions, cropPositions, _, _) = registry.GetPlantsNearPosition(Blockentity.Pos, radius);
+        foreach (var blockPos in flowerPositions.Concat(cropPositions))
         {
             float x = blockPos.X - Blockentity.Pos.X + 0.5f;
             float y = blockPos.Y - Blockentity.Pos.Y + 0.5f;
