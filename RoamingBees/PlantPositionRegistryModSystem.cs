@@ -390,7 +390,7 @@ public class PlantPositionRegistryModSystem : ModSystem
         public ScanOffsetTable(int radius)
         {
             var radiusSq = radius * radius;
-            var tempList = new List<(int dx, int dy, int dz, int manhattan, int euclideanSq)>();
+            var sphereOffsets = new List<(int dx, int dy, int dz, int verticalDistance, int horizontalDistanceSq)>();
 
             for (int y = -radius; y <= radius; y++)
             {
@@ -400,19 +400,19 @@ public class PlantPositionRegistryModSystem : ModSystem
                     {
                         if ((x * x + y * y + z * z) <= radiusSq)
                         {
-                            var manhattan = Math.Abs(y); // Priority 1: Vertical distance (Y offset)
-                            var euclideanSq = x * x + z * z; // Priority 2: Squared horizontal distance
+                            var verticalDistance = Math.Abs(y); // Priority 1: Vertical distance (Y offset)
+                            var horizontalDistanceSq = x * x + z * z; // Priority 2: Squared horizontal distance
 
-                            tempList.Add((x, y, z, manhattan, euclideanSq));
+                            sphereOffsets.Add((x, y, z, verticalDistance, horizontalDistanceSq));
                         }
                     }
                 }
             }
 
             // Sort by priority: 1) vertical distance, 2) Euclidean squared horizontal distance
-            offsets = tempList
-                .OrderBy(o => o.manhattan)
-                .ThenBy(o => o.euclideanSq)
+            offsets = sphereOffsets
+                .OrderBy(o => o.verticalDistance)
+                .ThenBy(o => o.horizontalDistanceSq)
                 .Select(o => (o.dx, o.dy, o.dz))
                 .ToArray();
         }
