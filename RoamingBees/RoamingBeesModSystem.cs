@@ -135,7 +135,7 @@ public class RoamingBeesModSystem : ModSystem
     {
         this.serverApi = serverApi;
         ServerChannel = serverApi.Network
-            .RegisterChannel("bee particle spawns")
+            .RegisterChannel(BlockEntityBehaviorRoamingBees.NETWORK_CHANNEL_NAME)
             .RegisterMessageType<BeeSpawnPacket>();
 
         serverApi.Network.RegisterChannel(CONFIG_CHANNEL_NAME).RegisterMessageType<Config>();
@@ -144,7 +144,7 @@ public class RoamingBeesModSystem : ModSystem
     public override void StartClientSide(ICoreClientAPI clientApi)
     {
         BeeSpawnPacketDistributor = new BeeSpawnPacketDistributor { ReceiveParticles = () => Config.Instance.ReceiveParticles };
-        clientApi.Network.RegisterChannel("bee particle spawns")
+        clientApi.Network.RegisterChannel(BlockEntityBehaviorRoamingBees.NETWORK_CHANNEL_NAME)
             .RegisterMessageType<BeeSpawnPacket>()
             .SetMessageHandler<BeeSpawnPacket>(BeeSpawnPacketDistributor.HandleBeeParticleSpawn);
         clientApi.Network.RegisterChannel(CONFIG_CHANNEL_NAME)
