@@ -215,11 +215,11 @@ namespace RoamingBees.Particles
                 return;
             }
 
-            var point = Target.Value.Position - Position;
-            if (point.Length() > 0.01f)
+            var directionToTarget = Target.Value.Position - Position;
+            if (directionToTarget.Length() > 0.01f)
             {
-                point = Vector3.Normalize(point);
-                AccelerationDirection = point;
+                directionToTarget = Vector3.Normalize(directionToTarget);
+                AccelerationDirection = directionToTarget;
                 AccelerationMagnitude = 0.7f;
             }
             else
