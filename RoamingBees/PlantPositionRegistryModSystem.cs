@@ -349,7 +349,6 @@ public class PlantPositionRegistryModSystem : ModSystem
         public void CountAndSkipBlocksBelowY(int floorY, (int x, int z) xz, Dictionary<int, ScanOffsetTable> tables)
         {
             var table = tables[Radius];
-            var skippedCount = 0;
 
             for (int i = currentIndex + 1; i < table.Count; i++)
             {
@@ -360,7 +359,6 @@ public class PlantPositionRegistryModSystem : ModSystem
 
                 if (checkX == xz.x && checkZ == xz.z && checkY < floorY)
                 {
-                    skippedCount++;
                     if (BlocksCheckedCount < table.Count && countedAhead.Add(i))
                         BlocksCheckedCount++;
                 }
