@@ -21,13 +21,7 @@ namespace galvolor.src.troughs
                 {
                     BlockPos pos = blockSel.Position;
                     Block block2 = world.BlockAccessor.GetBlock(pos);
-                    string facing = block2?.Code?.Path?.Split(new char[]
-                    {
-                        '-'
-                    })?[block2.Code.Path.Split(new char[]
-                    {
-                        '-'
-                    }).Length - 1] ?? "north";
+                    string facing = block2?.Code?.Path?.Split('-')?[block2.Code.Path.Split('-').Length - 1] ?? "north";
                     string trough;
                     if (block2.Code.Path.StartsWith("mwalltrough"))
                     {
@@ -37,13 +31,7 @@ namespace galvolor.src.troughs
                     {
                         trough = "mtrough";
                     }
-                    string blockCode = string.Concat(new string[]
-                    {
-                        "galvolor:",
-                        trough,
-                        "dirt-",
-                        facing
-                    });
+                    string blockCode = "galvolor:" + trough + "dirt-" + facing;
                     Block newBlock = world.GetBlock(new AssetLocation(blockCode));
                     if (newBlock != null)
                     {
@@ -70,13 +58,7 @@ namespace galvolor.src.troughs
                 {
                     BlockPos pos2 = blockSel.Position;
                     Block block3 = world.BlockAccessor.GetBlock(pos2);
-                    string facing = block3?.Code?.Path?.Split(new char[]
-                    {
-                        '-'
-                    })?[block3.Code.Path.Split(new char[]
-                    {
-                        '-'
-                    }).Length - 1] ?? "north";
+                    string facing = block3?.Code?.Path?.Split('-')?[block3.Code.Path.Split('-').Length - 1] ?? "north";
                     string trough;
                     if (block3.Code.Path.StartsWith("mwalltrough"))
                     {
@@ -105,13 +87,7 @@ namespace galvolor.src.troughs
                         savedSoilFinal = dt.soilTypeFinal;
                         savedDays = dt.growthDays;
                     }
-                    string blockCode = string.Concat(new string[]
-                    {
-                        "galvolor:",
-                        trough,
-                        "spored-",
-                        facing
-                    });
+                    string blockCode = "galvolor:" + trough + "spored-" + facing;
                     Block newBlock = world.GetBlock(new AssetLocation(blockCode));
                     api.World.Logger.Notification("SELTETIA-ExpandedGrowth: Placing block " + blockCode);
                     if (newBlock != null)
