@@ -20,10 +20,9 @@ namespace galvolor.src.troughs
                 if (stack?.Block?.Code?.Path == "soil-medium-none" || stack?.Block?.Code?.Path == "soil-low-none" || stack?.Block?.Code?.Path == "soil-compost-none" || stack?.Block?.Code?.Path == "soil-high-none")
                 {
                     BlockPos pos = blockSel.Position;
-                    Block block2 = world.BlockAccessor.GetBlock(pos);
-                    string facing = block2?.Code?.Path?.Split('-')?[block2.Code.Path.Split('-').Length - 1] ?? "north";
+                    string facing = block?.Code?.Path?.Split('-')?[block.Code.Path.Split('-').Length - 1] ?? "north";
                     string trough;
-                    if (block2.Code.Path.StartsWith("mwalltrough"))
+                    if (block.Code.Path.StartsWith("mwalltrough"))
                     {
                         trough = "mwalltrough";
                     }
@@ -56,11 +55,10 @@ namespace galvolor.src.troughs
             {
                 if (stack?.Item?.Code?.ToString()?.StartsWith("galvolor:mushroomspores-") == true)
                 {
-                    BlockPos pos2 = blockSel.Position;
-                    Block block3 = world.BlockAccessor.GetBlock(pos2);
-                    string facing = block3?.Code?.Path?.Split('-')?[block3.Code.Path.Split('-').Length - 1] ?? "north";
+                    BlockPos pos = blockSel.Position;
+                    string facing = block?.Code?.Path?.Split('-')?[block.Code.Path.Split('-').Length - 1] ?? "north";
                     string trough;
-                    if (block3.Code.Path.StartsWith("mwalltrough"))
+                    if (block.Code.Path.StartsWith("mwalltrough"))
                     {
                         trough = "mwalltrough";
                     }
@@ -70,8 +68,8 @@ namespace galvolor.src.troughs
                     }
                     string sporeItem = stack.Item.Code.Path;
                     string sporeType = sporeItem.Substring("mushroomspores-".Length);
-                    bool isWallTrough = block3.Code.Path.StartsWith("mwalltrough");
-                    bool isGroundTrough = block3.Code.Path.StartsWith("mtrough");
+                    bool isWallTrough = block.Code.Path.StartsWith("mwalltrough");
+                    bool isGroundTrough = block.Code.Path.StartsWith("mtrough");
                     if (!((isWallTrough && WallTroughSpores.Contains(sporeType)) || (isGroundTrough && GroundTroughSpores.Contains(sporeType))))
                     {
                         return true;
@@ -80,7 +78,7 @@ namespace galvolor.src.troughs
                     string savedSoil = null;
                     string savedSoilFinal = null;
                     int savedDays = -1;
-                    dirttrough dt = world.BlockAccessor.GetBlockEntity(pos2) as dirttrough;
+                    dirttrough dt = world.BlockAccessor.GetBlockEntity(pos) as dirttrough;
                     if (dt != null)
                     {
                         savedSoil = dt.soilType;
@@ -97,18 +95,18 @@ namespace galvolor.src.troughs
                         byPlayer.InventoryManager.ActiveHotbarSlot.TakeOut(1);
                         byPlayer.InventoryManager.ActiveHotbarSlot.MarkDirty();
                         // mark dirty and restore data after a 30ms delay
-                        world.BlockAccessor.MarkBlockDirty(pos2);
+                        world.BlockAccessor.MarkBlockDirty(pos);
                         world.RegisterCallback((float delta) =>
                         {
-                            sporetrough dt2 = world.BlockAccessor.GetBlockEntity(pos2) as sporetrough;
-                            if (dt2 != null)
+                            sporetrough spored = world.BlockAccessor.GetBlockEntity(pos) as sporetrough;
+                            if (spored != null)
                             {
-                                dt2.soilType = savedSoil;
-                                dt2.growthDays = savedDays;
-                                dt2.AssignSpore(sporeType);
+                                spored.soilType = savedSoil;
+                                spored.growthDays = savedDays;
+                                spored.AssignSpore(sporeType);
                                 // If, after assignment, there's a saved value, override the auto-assigned one:
                                 if (savedSoilFinal != null)
-                                    dt2.soilTypeFinal = savedSoilFinal;
+                                    spored.soilTypeFinal = savedSoilFinal;
                             }
                         }, 30);
                         return true;
