@@ -24,13 +24,13 @@ namespace galvolor.src.troughs
 
             var block = world.BlockAccessor.GetBlock(pos);
             var parts = block.Code.Path.Split('-');
-            string trough = parts.Length > 1 ? parts[^1] : "north"; // Default fallback
+            string facing = parts.Length > 1 ? parts[^1] : "north"; // Default fallback
 
-            bool isAlt = block.Code.Path.StartsWith("mwalltrough");
-            string baseName = isAlt ? "mwalltrough" : "mtrough";
-            string suffix = isAlt ? $"mushroom-{sporeType}-normal-north" : $"mushroom-{sporeType}-normal";
+            bool isWallTrough = block.Code.Path.StartsWith("mwalltrough");
+            string baseName = isWallTrough ? "mwalltrough" : "mtrough";
+            string mushroomPath = isWallTrough ? $"mushroom-{sporeType}-normal-north" : $"mushroom-{sporeType}-normal";
 
-            var mushroomBlock = world.GetBlock(new AssetLocation("game", suffix));
+            var mushroomBlock = world.GetBlock(new AssetLocation("game", mushroomPath));
             if (mushroomBlock == null)
                 return true;
 
@@ -55,10 +55,10 @@ namespace galvolor.src.troughs
                 }
             }
             // Replace with spored trough
-            string emptyCode = $"galvolor:{baseName}spored-{trough}";
+            string sporedCode = $"galvolor:{baseName}spored-{facing}";
 
-            var emptyBlock = world.GetBlock(new AssetLocation(emptyCode));
-            if (emptyBlock == null)
+            var sporedBlock = world.GetBlock(new AssetLocation(sporedCode));
+            if (sporedBlock == null)
                 return true;
             // Save data
             var currentBE = world.BlockAccessor.GetBlockEntity(pos);
@@ -76,7 +76,7 @@ namespace galvolor.src.troughs
                 savedSpore = oldBE.sporeType;
             }
 
-            world.BlockAccessor.SetBlock(emptyBlock.BlockId, pos);
+            world.BlockAccessor.SetBlock(sporedBlock.BlockId, pos);
             world.BlockAccessor.MarkBlockDirty(pos);
             
             world.RegisterCallback(_ =>

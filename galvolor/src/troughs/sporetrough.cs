@@ -132,8 +132,8 @@ namespace galvolor.src.troughs
                     string savedSpore = sporeType;
 
                     string side = Block.Variant?["side"] ?? "north";
-                    bool isAltTrough = Block.Code.Path.StartsWith("mwalltrough");
-                    string baseName = isAltTrough ? "mwalltrough" : "mtrough";
+                    bool isWallTrough = Block.Code.Path.StartsWith("mwalltrough");
+                    string baseName = isWallTrough ? "mwalltrough" : "mtrough";
                     string grownCode = $"galvolor:{baseName}{sporeType}-{side}";
                     
                     var grownBlock = Api.World.GetBlock(new AssetLocation(grownCode));
