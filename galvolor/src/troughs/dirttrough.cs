@@ -21,7 +21,7 @@ namespace galvolor.src.troughs
                 { "soil-high-none", 3 }
         };
 
-        private static readonly Dictionary<string, string> SoilTypeFinal = new()
+        private static readonly Dictionary<string, string> SoilDisplayNames = new()
         {
                 { "soil-low-none", "Low Fertility Soil" },
                 { "soil-medium-none", "Medium Fertility Soil" },
@@ -41,9 +41,9 @@ namespace galvolor.src.troughs
             {
                 growthDays = 7; // fallback default
             }
-            if (SoilTypeFinal.TryGetValue(soil, out string SoilName))
+            if (SoilDisplayNames.TryGetValue(soil, out string soilName))
             {
-                soilTypeFinal = SoilName;
+                soilTypeFinal = soilName;
             }
 
             MarkDirty();
