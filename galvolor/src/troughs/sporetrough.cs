@@ -103,9 +103,9 @@ namespace galvolor.src.troughs
             if(sporeType == null) return;
             
             //check if it's in a room//
-            bool cellarCheck = IsBlockInRoom(Pos);
+            bool inCellar = IsBlockInRoom(Pos);
 
-            if (!cellarCheck)
+            if (!inCellar)
             {
                 ReqCellar = "False";
                 MarkDirty(); // Update client info
@@ -113,15 +113,15 @@ namespace galvolor.src.troughs
             }
             
             
-            if (cellarCheck)
+            if (inCellar)
             {
-                double total = Api.World.Calendar.TotalDays;
-                growthElapsedTime = total - growthStartDay;
+                double totalDays = Api.World.Calendar.TotalDays;
+                growthElapsedTime = totalDays - growthStartDay;
                 
                 ReqCellar = "True";
 
                 //check if grown
-                if (total >= growthFinalDay)
+                if (totalDays >= growthFinalDay)
                 {
                     // Grown: replace with grown version
                     UnregisterGameTickListener(growthListenerId);
